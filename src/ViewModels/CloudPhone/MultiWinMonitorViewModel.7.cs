@@ -1,0 +1,182 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Messaging;
+using Microsoft.Web.WebView2.Wpf;
+using Serilog;
+using System.Collections.Concurrent;
+using System.Collections.Immutable;
+using System.Diagnostics.CodeAnalysis;
+using System.Diagnostics.Metrics;
+using System.IO;
+using System.Net.Http;
+using System.Net.NetworkInformation;
+using System.Net.Security;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Runtime.CompilerServices;
+using System.Text.Json.Nodes;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using ZalveLix.Business;
+using ZalveLix.Core.Kits;
+using ZalveLix.Foundation;
+using ZalveLix.Foundation.External;
+using ZalveLix.Models;
+using ZalveLix.Properties;
+using ZalveLix.Services;
+using ZalveLix.Theme.Unit.Views;
+using ZalveLix.TimerTask;
+using ZalveLix.ViewModels.ScreenRecorder;
+using ZalveLix.WindowViews;
+using ZalveLix.WindowViews.CloudPhone;
+using ZalveLix.WindowViews.WaitAminPanel;
+
+namespace ZalveLix.ViewModels.CloudPhone
+{
+    public partial class MultiWinMonitorViewModel : ViewModelBase
+    {
+        /// <summary>
+        /// Screenshots every selected phone, then opens the shared screenshot folder. Phones
+        /// without a media stream get a direct capture; phones with one capture through the stream
+        /// and download in a callback.
+        /// </summary>
+        public async void BatchShotFlow()
+        {
+            this.BatchOpPopup = false;
+            bool isContinue = SelectTipsAndBatch();
+            if (!isContinue)
+            {
+                return;
+            }
+            // Takes a copy of the selection so later changes to PhoneSelectedList don't affect
+            // this run.
+            var cats = PhoneSelectedList.Values.ToList();
+            foreach (var item in cats)
+            {
+                // Mounts run one at a time and must finish first, because the next steps split
+                // phones on whether MediaStreamClient is null.
+                await item.GetCloudPhoneMount();
+            }
+            await Parallel.ForEachAsync(cats.Where(x => x.MediaStreamClient == null), async (x, token) =>
+            {
+                await x.ShortCat();
+            });
+            foreach (var item in cats.Where(x => x.MediaStreamClient != null))
+            {
+                var itemestream = item.MediaStreamClient;
+                if (itemestream == null)
+                {
+                    continue;
+                }
+                // The callback runs later, so the success toast and folder opening below can come
+                // before these downloads finish. Only code 0 with non-blank image data gets
+                // downloaded.
+                itemestream.ScreenShotStatus = (code, imageData) =>
+                {
+                    if (code == 0 && !string.IsNullOrWhiteSpace(imageData))
+                    {
+                        item.MediaStreamClient?.DownloadFile(imageData);
+                    }
+                };
+                itemestream.ScreenShot();
+            }
+            VToastBox.ShowSuccess("截图成功");
+            // Waits a short fixed time before opening the folder, so fast captures can land in it.
+            // Slower ones may still arrive after it opens.
+            await Task.Delay(1000);
+            string tmp = Path.Combine(Path.GetTempPath(), "cutscreen");
+            if (!Directory.Exists(tmp))
+            {
+                // Creates the folder when missing so opening it never points at a missing path,
+                // even if no file was written.
+                Directory.CreateDirectory(tmp);
+            }
+            VWindowsApi.OpenFolderAndSelectItem(tmp, "");
+        }
+
+        public async void UpdateRenewalTips(bool isForce = false)
+        {
+            ApiResult? res = await VLogic.GetUserCardStatusList();
+            // A missing result or field counts as zero, so a failed call hides the renewal badge.
+            this.ExpiringCount = res?.As<int>("dueNumber") ?? 0;
+            this.MaintainCount = res?.As<int>("maintenanceNumber") ?? 0;
+            this.FaultCount = res?.As<int>("faultNumber") ?? 0;
+            V.MainWindow.VM?.IsRenewalTip = this.ExpiringCount > 0 ? Visibility.Visible : Visibility.Collapsed;
+            V.MainWindow.VM?.RenewalCount = this.ExpiringCount;
+        }
+
+        #region private
+        /// <summary>
+        /// Syncs RawVMList, group cards and monitor items with the server list. Entries whose ids
+        /// are gone are removed from RawVMList only.
+        /// </summary>
+        public void UpdateAllData(List<CloudPhoneModel> models)
+        {
+            var ids = models.Select(x => x.id).ToHashSet();
+            lock (RawVMList)
+            {
+                // Snapshot taken before removals, so lookups still find items removed just above.
+                // This is harmless because their ids aren't in models.
+                var allDic = RawVMList.ToImmutableDictionary(x => x.Phone.id);
+                // 删除 models 中不存在的项
+                var itemsToRemove = RawVMList.Where(item => !ids.Contains(item.Phone.id)).ToList();
+                foreach (var item in itemsToRemove)
+                {
+                    RawVMList.Remove(item);
+                }
+                var groupDic = new Dictionary<long, PhoneItemViewModel>();
+                if (GroupItemList != null)
+                {
+                    foreach (var gv in GroupItemList)
+                    {
+                        if (gv.UserCards == null)
+                        {
+                            continue;
+                        }
+                        foreach (var uv in gv.UserCards)
+                        {
+                            groupDic[uv.Phone.id] = uv;
+                        }
+                    }
+                }
+                // The async lambda is async void. Each Refresh runs after the lock is released and
+                // its exceptions aren't awaited here.
+                models.ForEach(async x =>
+                {
+                    var newPhone = new PhoneItemViewModel(x);
+                    bool isAdd = false;
+                    if (allDic.TryGetValue(x.id, out var item))
+                    {
+                        item.Phone = x;
+                    }
+                    else
+                    {
+                        RawVMList.Add(newPhone);
+                        isAdd = true;
+                    }
+                    if (groupDic.TryGetValue(x.id, out var v))
+                    {
+                        v.Phone = x;
+                    }
+                    else
+                    {
+                        // The indexer throws when groupId has no entry in groupItemMap.
+                        var gitem = this.groupItemMap[x.groupId];
+                        gitem.UserCards ??= [];
+                        gitem.UserCards.Add(newPhone);
+                    }
+                    if (this.phoneItemMap?.TryGetValue(x.id, out var vmvm) == true)
+                    {
+                        vmvm.PhoneVM.Phone = x;
+                        await vmvm.Refresh(false);
+                    }
+                    else if (isAdd)
+                    {
+                        this.PhoneItemList!.Insert(0, CreateMonitorItemVM(newPhone));
+                    }
+                });
+            }
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,19 @@
+using System.Windows.Controls;
+
+namespace ZalveLix.Views.CloudPhone
+{
+    /// <summary>
+    /// MultiSelectCountView.xaml 的交互逻辑
+    /// </summary>
+    public partial class MultiSelectCountView : UserControl
+    {
+        /// <summary>
+        /// Code-behind holds no logic; everything is bound in XAML.
+        /// </summary>
+        public MultiSelectCountView()
+        {
+            InitializeComponent();
+        }
+           
+    }
+}

@@ -1,0 +1,25 @@
+using System.Windows.Controls;
+using ZalveLix.ViewModels.CloudPhone;
+
+namespace ZalveLix.Views.CloudPhone
+{
+    /// <summary>
+    /// PhoneParameterDetailView.xaml 的交互逻辑
+    /// </summary>
+    public partial class PhoneParameterDetailView : UserControl
+    {
+        public PhoneParameterDetailViewModel ViewModel { get; set; }
+
+        /// <summary>
+        /// The DataContext and the view model's View are set before InitializeComponent, so
+        /// bindings resolve during the first parse.
+        /// </summary>
+        public PhoneParameterDetailView(PhoneParameterDetailViewModel vm)
+        {
+            ViewModel = vm;
+            DataContext = ViewModel;
+            vm.View = this;
+            InitializeComponent();
+        }
+    }
+}
