@@ -4,12 +4,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using ZalveLix.Business;
-using ZalveLix.Common;
 using ZalveLix.Controls;
 using ZalveLix.Foundation.Extensions;
 using ZalveLix.Models;
-using ZalveLix.Views;
-using ZalveLix.WindowViews;
 
 namespace ZalveLix.Pages.CloudPhone
 {

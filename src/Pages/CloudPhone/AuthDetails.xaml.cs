@@ -2,9 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using ZalveLix.Business;
-using ZalveLix.Common;
 using ZalveLix.Foundation.Extensions;
-using ZalveLix.WindowViews;
 
 namespace ZalveLix.Pages.CloudPhone
 {

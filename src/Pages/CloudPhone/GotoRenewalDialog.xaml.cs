@@ -1,6 +1,5 @@
 using System.Windows.Controls;
 using ZalveLix.Business;
-using ZalveLix.Common;
 using ZalveLix.Models;
 using ZalveLix.ViewModels.CloudPhone;
 

@@ -2,10 +2,8 @@ using System;
 using System.Windows;
 using System.Windows.Input;
 using CommunityToolkit.Mvvm.ComponentModel;
-using V;
 using ZalveLix.Foundation.Extensions;
 using ZalveLix.Views.CloudPhone;
-using ZalveLix.Views;
 
 namespace ZalveLix.ViewModels.CloudPhone
 {

@@ -4,9 +4,7 @@ using System.Windows;
 using System.Windows.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZalveLix.Foundation;
-using ZalveLix.Model;
 using ZalveLix.Models;
-using ZalveLix.Models.CloudPhone.SharePlay;
 using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
 

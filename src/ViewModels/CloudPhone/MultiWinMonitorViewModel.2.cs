@@ -1,26 +1,16 @@
-using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Data;
 using System.Windows.Input;
-using CommunityToolkit.Mvvm.Input;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Serilog;
 using ZalveLix.Business;
 using ZalveLix.Foundation.Enums;
 using ZalveLix.Foundation.Extensions;
-using ZalveLix.Foundation.Network;
-using ZalveLix.Foundation.Views;
 using ZalveLix.Models;
-using ZalveLix.Models.Enum;
-using ZalveLix.Models.Extends;
 using ZalveLix.Views.CloudPhone;
 using ZalveLix.Views.Home;
-using ZalveLix.Views.Settings;
-using VNetwork.Common;
 
 namespace ZalveLix.ViewModels.CloudPhone;
 
@@ -462,6 +452,6 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         }
 
         PhoneAllView.Refresh();
-        ShowItems(null);
+        ShowItems();
     }
 }

@@ -10,32 +10,25 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Media;
-using System.Windows.Threading;
 
 using ZalveLix.Business;
 using ZalveLix.Foundation;
 using ZalveLix.Foundation.Constants;
 using ZalveLix.Foundation.Enums;
 using ZalveLix.Foundation.Extensions;
-using ZalveLix.Foundation.Logging;
 using ZalveLix.Models;
 using ZalveLix.ViewModels;
 using ZalveLix.ViewModels.CloudPhone;
 using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
-using ZalveLix.Views.Navigation;
-using ZalveLix.WindowViews;
 
-using static ZalveLix.VStatic;
 
 
 namespace ZalveLix.ViewModels.CloudPhone
 {
-	public class MultiWinMonitorViewModel : ViewModelBase
+	public partial class MultiWinMonitorViewModel : ViewModelBase
 	{
 		#region order
 
@@ -290,7 +283,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 				// window.
 				if (mVM.IsSynchronize)
 				{
-					SetMainSyncOp(mVM, true);
+					SetMaster(mVM, true);
 				}
 				else
 				{

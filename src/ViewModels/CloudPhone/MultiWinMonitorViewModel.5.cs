@@ -1,4 +1,3 @@
-using CommunityToolkit.Mvvm.Input;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -6,17 +5,13 @@ using System.Text.Json;
 using System.Linq;
 using System.Net.Security;
 using System.Net.WebSockets;
-using System.Runtime.InteropServices;
 using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using ZalveLix.Business;
 using ZalveLix.Foundation;
 using ZalveLix.Views;
-using System.Windows.Controls;
-using System.Windows.Threading;
 using WatsonWebsocket;
-using System.Threading.Channels;
 
 namespace ZalveLix.ViewModels.CloudPhone
 {
@@ -242,15 +237,15 @@ namespace ZalveLix.ViewModels.CloudPhone
         /// <summary>
         /// 获取视图大小，按视图模式和屏幕方向返回六项尺寸参数
         /// </summary>
-        public (double width, double height, int widthTolerance, double minWordWidth, double maxWordWidth, double fontSpacing) GetItemViewSize(string viewMode)
+        public (double width, double height, int fontSize, double bHeight, double bSize, double DiskNameWidth) GetItemViewSize(string viewMode)
         {
             // Landscape swaps width and height, e.g. medium is 166×295 upright and 295×166
             // landscape. Any other mode string gets the large sizes.
             var (w, h, t, nw, iw, fs) = viewMode switch
             {
-                "小视图" => screenDirection == ScreenDirection.VERTICAL ? (124, 220, 12, 30, 20, 80) : (220, 124, 12, 30, 20, 160),
-                "中视图" => screenDirection == ScreenDirection.VERTICAL ? (166, 295, 12, 35, 25, 160) : (295, 166, 12, 35, 25, 160),
-                _ => screenDirection == ScreenDirection.VERTICAL ? (200, 356, 12, 40, 30, 160) : (356, 200, 12, 40, 30, 160),
+                "小视图" => screenDirection == VScreenDirection.Vertical ? (124, 220, 12, 30, 20, 80) : (220, 124, 12, 30, 20, 160),
+                "中视图" => screenDirection == VScreenDirection.Vertical ? (166, 295, 12, 35, 25, 160) : (295, 166, 12, 35, 25, 160),
+                _ => screenDirection == VScreenDirection.Vertical ? (200, 356, 12, 40, 30, 160) : (356, 200, 12, 40, 30, 160),
             };
             return (w, h, t, nw, iw, fs);
         }

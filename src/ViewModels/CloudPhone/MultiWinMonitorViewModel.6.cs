@@ -1,114 +1,25 @@
 using System.Collections.Concurrent;
-using System.Collections.ObjectModel;
 using System.IO;
 using System.Windows;
 using System.Windows.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Serilog;
-using ZalveLix.Components.CloudPhone;
-using ZalveLix.Helper;
-using ZalveLix.Model.CloudPhone;
-using ZalveLix.Service;
 using WatsonWebsocket;
 
 namespace ZalveLix.ViewModels.CloudPhone;
 
 public partial class MultiWinMonitorViewModel : ViewModelBase {
     /// <summary>
-    ///     是否维护
-    /// </summary>
-    [ObservableProperty]
-    private bool isFault;
-
-    [ObservableProperty]
-    private string btnSyncOpText;
-
-    [ObservableProperty]
-    private string searchText;
-
-    [ObservableProperty]
-    private bool isMultipleSearch;
-
-    [ObservableProperty]
-    private bool isNoTips;
-
-    [ObservableProperty]
-    private bool isNoTipsPopup;
-
-    [ObservableProperty]
-    private bool isMultiPopup;
-
-    [ObservableProperty]
-    private bool isOrderPopup;
-
-    [ObservableProperty]
-    private bool isMoveGroupPopup;
-
-    [ObservableProperty]
-    private bool isSingleDevicePopup;
-
-    [ObservableProperty]
-    private FrameworkElement orderTargetPopup;
-
-    [ObservableProperty]
-    private FrameworkElement singleDeviceTargetPopup;
-
-    [ObservableProperty]
-    private FrameworkElement moveGroupTargetPopup;
-
-    [ObservableProperty]
-    private GridLength groupPanelWidth;
-
-    [ObservableProperty]
-    private double groupPanelAngle;
-
-    [ObservableProperty]
-    private PhoneItemViewModel popupViewModel;
-
-    /// <summary>
     /// Static, so this queue is shared by every instance of this view model and outlives any one of
     /// them.
     /// </summary>
     private static readonly ConcurrentQueue<string> Commands = new ConcurrentQueue<string>();
     /// <summary>
-    /// Static and shared like Commands; each entry carries one full request, with the resolution as
-    /// a width and height pair.
+    /// Static and shared like Commands; each entry is one PaaS input: the op, its key code or text,
+    /// and for touches the action, position, screen size and pointer id.
     /// </summary>
-    private static readonly ConcurrentQueue<(int groupId, int PageNum, string key, int userId, int platform, int page, int peakBand, (int width, int height) resolution)> PaasCommands =
-        new ConcurrentQueue<(int groupId, int PageNum, string key, int userId, int platform, int page, int peakBand, (int width, int height) resolution)>();
-
-    [ObservableProperty]
-    private int selectedItemCount;
-
-    [ObservableProperty]
-    private double groupVerticalOffset;
-
-    [ObservableProperty]
-    private double groupHorizontalOffset;
-
-    [ObservableProperty]
-    private double virItemWidth;
-
-    [ObservableProperty]
-    private double virItemHeight;
-
-    [ObservableProperty]
-    private ObservableCollection<PhoneItemViewModel> phoneList;
-
-    [ObservableProperty]
-    private ObservableCollection<MultiWinMonitorGroupViewModel> phoneGroupList;
-
-    [ObservableProperty]
-    private ObservableCollection<MachineMonitorItemViewModel> phoneItemList;
-
-    [ObservableProperty]
-    private ObservableCollection<PhoneItemViewModel> searchPhoneList;
-
-    [ObservableProperty]
-    private ListCollectionView phoneAllView;
-
-    [ObservableProperty]
-    private ListCollectionView phoneMonitorItemView;
+    private static readonly ConcurrentQueue<(int op, int keyCode, string text, int action, int x, int y, int w, int h, int id)> PaasCommands =
+        new ConcurrentQueue<(int op, int keyCode, string text, int action, int x, int y, int w, int h, int id)>();
 
     /// <summary>
     /// The search reruns on every change to the text, including when it is cleared.

@@ -1,11 +1,6 @@
-using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Messaging;
-using Microsoft.Web.WebView2.Wpf;
 using Serilog;
 using System.Collections.Concurrent;
 using System.Collections.Immutable;
-using System.Diagnostics.CodeAnalysis;
-using System.Diagnostics.Metrics;
 using System.IO;
 using System.Net.Http;
 using System.Net.NetworkInformation;
@@ -16,20 +11,9 @@ using System.Runtime.CompilerServices;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Threading;
 using ZalveLix.Business;
-using ZalveLix.Core.Kits;
 using ZalveLix.Foundation;
-using ZalveLix.Foundation.External;
 using ZalveLix.Models;
-using ZalveLix.Properties;
-using ZalveLix.Services;
-using ZalveLix.Theme.Unit.Views;
-using ZalveLix.TimerTask;
-using ZalveLix.ViewModels.ScreenRecorder;
-using ZalveLix.WindowViews;
-using ZalveLix.WindowViews.CloudPhone;
-using ZalveLix.WindowViews.WaitAminPanel;
 
 namespace ZalveLix.ViewModels.CloudPhone
 {
@@ -125,9 +109,9 @@ namespace ZalveLix.ViewModels.CloudPhone
                     RawVMList.Remove(item);
                 }
                 var groupDic = new Dictionary<long, PhoneItemViewModel>();
-                if (GroupItemList != null)
+                if (PhoneGroupList != null)
                 {
-                    foreach (var gv in GroupItemList)
+                    foreach (var gv in PhoneGroupList)
                     {
                         if (gv.UserCards == null)
                         {

@@ -1,13 +1,8 @@
 using System.Windows;
 using ZalveLix.Business;
-using ZalveLix.Business.Callback;
 using ZalveLix.Foundation;
 using ZalveLix.Models;
-using ZalveLix.Models.Application;
-using ZalveLix.Models.Callback;
-using ZalveLix.Respositories;
 using ZalveLix.Views;
-using WatsonWebsocket;
 using static Windows.Win32.PInvoke;
 
 namespace ZalveLix.ViewModels.CloudPhone

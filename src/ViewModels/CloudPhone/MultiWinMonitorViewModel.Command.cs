@@ -4,15 +4,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Serilog;
 using ZalveLix.Business;
 using ZalveLix.Foundation;
-using ZalveLix.Foundation.Dialog;
 using ZalveLix.Foundation.Enums;
 using ZalveLix.Models;
-using ZalveLix.Protocols;
-using ZalveLix.Repositories;
 using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
 
@@ -167,7 +163,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 			{
 				#region 状态统计
 
-				GetPhoneStatusCount();
+				UpdateRenewalTips();
 
 				#endregion
 

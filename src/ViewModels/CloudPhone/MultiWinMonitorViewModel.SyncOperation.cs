@@ -1,9 +1,7 @@
-using Flurl.Http.Content;
 using ZalveLix.Business;
 using ZalveLix.Foundation;
 using ZalveLix.Models;
 using ZalveLix.Views;
-using static Windows.Win32.PInvoke;
 namespace ZalveLix.ViewModels.CloudPhone
 {
     public partial class MultiWinMonitorViewModel
@@ -44,6 +42,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 SyncOperateSelected = true;
                 SyncOperateAllEnabled = false;
                 BtnSyncOpText = "关闭同步";
+                if (VSQLite.ExecuteScalar<int>("select sync_op from tips where id = '1'") != 1) VDialogPageView.ShowDialog(new Views.CloudPhone.SyncOperaTipsView());
 
                 // All items are disabled first, then only the selected ones are enabled again, so
                 // unselected phones cannot take input while syncing.
@@ -64,7 +63,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                 {
                     win.Dispatcher.Invoke(((VMediaChannelView)win).ViewModel.Close);
                 }
-                SetMainSyncOp(masterVm, false);
+                SetMaster(masterVm, false);
 
                 try
                 {

@@ -10,29 +10,17 @@ using System.Net.Http;
 using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Shapes;
 using CommunityToolkit.Mvvm.ComponentModel;
-using CommunityToolkit.Mvvm.Input;
-using GongSolutions.Wpf.DragDrop;
-using GongSolutions.Wpf.DragDrop.Utilities;
 using Serilog;
-using System.Net.Sockets;
 using System.Windows.Data;
 using ZalveLix.Business;
-using ZalveLix.CustomControls;
 using ZalveLix.Foundation;
 using ZalveLix.Foundation.Enums;
-using ZalveLix.Foundation.MessageBox;
 using ZalveLix.Models;
-using ZalveLix.Service;
-using ZalveLix.ViewApp;
-using ZalveLix.ViewModels.Windows;
-using ZalveLix.ViewModels.WindowTaskbce;
 using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
 using System.Windows.Forms;
-using ZalveLix.ViewModels.SettingCenter;
 
 namespace ZalveLix.ViewModels.CloudPhone;
 
@@ -237,7 +225,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
     /// <summary>
     /// This applies the current size mode to one tile, then shows or hides it.
     /// </summary>
-    private void MonitorItemVisibility(MachineMonitorItemViewModel vm, bool isCollapsedOrVisible)
+    private void MonitorItemVisibility(MachineMonitorItemViewModel vm, bool isCollapsedOrVisible = false)
     {
         var (viewWidth, viewHeight, fontSize, bHeight, bSize, diskNameWidth) = GetItemViewSize(ItemViewSizeMode);
         vm.Width = viewWidth;

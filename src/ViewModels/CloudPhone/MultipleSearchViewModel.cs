@@ -1,9 +1,7 @@
 using System;
 using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
-using V;
 using ZalveLix.Views.CloudPhone;
-using ZalveLix.Views;
 
 namespace ZalveLix.ViewModels.CloudPhone
 {

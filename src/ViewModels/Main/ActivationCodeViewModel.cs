@@ -9,10 +9,8 @@ using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Media;
 using ZalveLix.Business;
-using ZalveLix.Business.ApiDefines;
 using ZalveLix.Foundation.Extensions;
 using ZalveLix.Models;
-using ZalveLix.WindowViews;
 using ZalveLix.ViewModels.CloudPhone;
 
 namespace ZalveLix.ViewModels.Main

@@ -8,10 +8,11 @@ namespace ZalveLix.Views.CloudPhone
     public partial class MultiSelectCountView : UserControl
     {
         /// <summary>
-        /// Code-behind holds no logic; everything is bound in XAML.
+        /// The view model is created here with View set, so that its Close finds the hosting dialog.
         /// </summary>
         public MultiSelectCountView()
         {
+            DataContext = new ViewModels.CloudPhone.MultiSelectCountViewModel { View = this };
             InitializeComponent();
         }
            

@@ -8,10 +8,11 @@ namespace ZalveLix.Views.CloudPhone
     public partial class MultipleSearchView : UserControl
     {
         /// <summary>
-        /// Code-behind holds no logic; everything is bound in XAML.
+        /// The view model is created here with View set, so that its Close finds the hosting dialog.
         /// </summary>
         public MultipleSearchView()
         {
+            DataContext = new ViewModels.CloudPhone.MultipleSearchViewModel { View = this };
             InitializeComponent();
         }
     }

@@ -1,0 +1,8 @@
+namespace ZalveLix.Foundation.Enums
+{
+    public enum VScreenDirection
+    {
+        Vertical,
+        Horizontal,
+    }
+}

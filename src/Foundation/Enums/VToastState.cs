@@ -1,0 +1,10 @@
+namespace ZalveLix.Foundation.Enums
+{
+    public enum VToastState
+    {
+        Info,
+        Success,
+        Warning,
+        Error,
+    }
+}

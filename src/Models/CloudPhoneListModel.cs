@@ -1,0 +1,6 @@
+namespace ZalveLix.Models;
+
+public class CloudPhoneListModel
+{
+    public List<CloudPhoneModel> diskInfo { get; set; }
+}

@@ -1,0 +1,8 @@
+namespace ZalveLix.Models;
+
+public class UpgradeVersionInfoModel
+{
+    public string newVersion { get; set; }
+    public string newVersionInfo { get; set; }
+    public string downloadUrl { get; set; }
+}
