@@ -1,5 +1,7 @@
 using System.IO;
 using System.Windows;
+using System.Windows.Input;
+using Windows.Win32.UI.Input.KeyboardAndMouse;
 using Serilog;
 using ZalveLix.ViewModels.CloudPhone;
 
@@ -36,6 +38,8 @@ public partial class App : Application
         V.MainWindow = new MainWindow();
         MainWindow = V.MainWindow;
         V.MainWindow.Show();
+        if (V.UserOptions.IsShortcutKey)
+            VWindowsApi.RegisterHotKey(HOT_KEY_MODIFIERS.MOD_CONTROL, (Key)Enum.Parse(typeof(Key), V.UserOptions.ShortcutKey));
 
         NotifyClient.BusinessStatusChanged += (id, operateStatus, businessStatus) =>
             Dispatcher.InvokeAsync(() => MultiWinMonitorViewModel.Self?.PhoneBusinessStatus(id, operateStatus, businessStatus));

@@ -1,3 +1,4 @@
+#pragma warning disable CS8981
 namespace ZalveLix.Business;
 
 /// <summary>A small request body: {"id":..,"v1":..,"v2":..,"v3":..}.</summary>

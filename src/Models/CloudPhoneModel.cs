@@ -48,5 +48,5 @@ public class CloudPhoneModel
 
     [JsonIgnore] public bool IsTimePhone => billingType == 1;
     [JsonIgnore] public bool IsPaaS => platform == "paas";
-    [JsonIgnore] public bool ExpiredLessThan7Day => !overdue && validTime < 7 * 1440;
+    [JsonIgnore] public bool ExpiredLessThan7Day => validTime < 7 * 1440;
 }

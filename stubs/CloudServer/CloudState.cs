@@ -81,6 +81,7 @@ public class ControlSession
 {
     public string SessionId { get; set; }
     public List<long> PhoneIds { get; set; }
+    public List<string> Links { get; set; }
     public long PaasMasterId { get; set; }
     public ConcurrentDictionary<WebSocket, long> Sockets { get; } = new();
 }

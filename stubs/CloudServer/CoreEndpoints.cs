@@ -115,9 +115,9 @@ public static class CoreEndpoints
                     PhoneIds = phones.Select(p => p.Id).ToList(),
                     PaasMasterId = (master ?? phones[0]).UserCardId,
                 };
+                session.Links = session.PhoneIds.Select(id => $"ws://{ctx.Request.Host}/ws/control/{session.SessionId}/{id}").ToList();
                 s.Sessions[session.SessionId] = session;
-                var links = session.PhoneIds.Select(id => $"ws://{ctx.Request.Host}/ws/control/{session.SessionId}/{id}").ToList();
-                return CloudState.Ok(new { session.SessionId, links, session.PaasMasterId });
+                return CloudState.Ok(new { session.SessionId, session.Links, session.PaasMasterId });
             }
         });
 
@@ -140,7 +140,7 @@ public static class CoreEndpoints
                 if (p == null || !session.PhoneIds.Contains(p.Id)) return CloudState.Fail("云机不在会话中");
                 session.PaasMasterId = p.UserCardId;
             }
-            return CloudState.Ok(new { session.SessionId, links = new List<string>(), session.PaasMasterId });
+            return CloudState.Ok(new { session.SessionId, session.Links, session.PaasMasterId });
         });
 
         app.Map("/ws/control/{sessionId}/{phoneId}", async (HttpContext ctx, string sessionId, long phoneId) =>
@@ -305,7 +305,8 @@ public static class CoreEndpoints
     /// <summary>
     /// A multi-control link: the program sends {"type":"fd","target":userCardId?,"data":command}.
     /// A command whose "type" is "cutting" (clipboard text) or "KeyoardInfo" (typed text) is applied
-    /// to this link's phone and answered with {"type":..,"data":{"taskId":..,"status":0|1}}.
+    /// to this link's phone and answered with {"type":..,"data":{"taskId":..,"status":0|1}}; app
+    /// commands and other inputs are applied to the phone without an answer.
     /// Commands addressed to another phone (target) are ignored on this link.
     /// </summary>
     static async Task Control(CloudState s, WebSocket ws, long phoneId)
@@ -331,7 +332,12 @@ public static class CoreEndpoints
                 if (phone == null || data == null || (target != null && target != phone.UserCardId.ToString())) continue;
                 var type = Find(data.Value, "type");
                 var taskId = Find(data.Value, "taskId");
-                if (type is not ("cutting" or "KeyoardInfo") || taskId == null) continue;
+                if (s.AppCommand(phone, data.Value)) continue;
+                if (type is not ("cutting" or "KeyoardInfo") || taskId == null)
+                {
+                    s.Apply(phone, data.Value);
+                    continue;
+                }
                 var text = Find(data.Value, "text") ?? "";
                 var ok = !phone.Overdue && phone.Status != 2;
                 if (ok && type == "cutting") phone.Clipboard = text;

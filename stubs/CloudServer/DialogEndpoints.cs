@@ -151,7 +151,8 @@ public static class DialogEndpoints
 
     static IResult Rename(CloudState state, List<(long id, string name)> items)
     {
-        if (items.Count == 0 || items.Any(x => string.IsNullOrWhiteSpace(x.name))) return CloudState.Fail("云机名称不能为空", 400);
+        if (items.Count == 0) return CloudState.Fail("请选择云机", 400);
+        if (items.Any(x => string.IsNullOrWhiteSpace(x.name))) return CloudState.Fail("云机名称不能为空", 400);
         lock (state.Sync)
         {
             var phones = items.Select(x => state.Phone(x.id)).ToList();

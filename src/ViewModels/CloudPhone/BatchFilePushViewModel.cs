@@ -10,7 +10,8 @@ namespace ZalveLix.ViewModels.CloudPhone;
 public partial class BatchFilePushViewModel : ViewModelBase
 {
     [ObservableProperty] string filePath;
-    [ObservableProperty] bool isUploading;
+
+    bool isUploading;
 
     public int FileType { get; set; }
     public List<long> CardIds { get; set; } = new();
@@ -35,11 +36,11 @@ public partial class BatchFilePushViewModel : ViewModelBase
             VToastBox.ShowWarning("请选择文件");
             return;
         }
-        if (IsUploading) return;
+        if (isUploading) return;
 
-        IsUploading = true;
+        isUploading = true;
         var result = await VLogic.UploadFile(CardIds, FileType, FilePath);
-        IsUploading = false;
+        isUploading = false;
         if (result?.IsSuccess != true)
         {
             VToastBox.ShowError(result?.msg ?? "上传失败");

@@ -3,10 +3,6 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Data;
 using CommunityToolkit.Mvvm.ComponentModel;
-using ZalveLix.Foundation;
-using ZalveLix.Models;
-using ZalveLix.Views;
-using ZalveLix.Views.CloudPhone;
 
 namespace ZalveLix.ViewModels.CloudPhone
 {

@@ -159,6 +159,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
     private MachineMonitorItemViewModel CreateMonitorItemVM(PhoneItemViewModel phoneVM)
     {
         var monitorItem = new MachineMonitorItemViewModel(phoneVM);
+        MonitorItemVisibility(monitorItem, true);
         // The same selection rules as PhoneSelectedChanged, for items created outside the full
         // load.
         monitorItem.PhoneSelectedChanged = (e, _) =>
@@ -395,7 +396,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 MultiWinMonitorGroupViewModel? oldGroupVM = null;
 
                 // The card is taken out of its old group before UpdateInfo, because the update may
-                // change groupId.
+                // change groupId, and then goes into the group the server names.
                 if (groupDic.TryGetValue(item.id, out var oldValue))
                 {
                     oldGroupVM = PhoneGroupList.FirstOrDefault(x => x.GroupId == oldValue.Phone.groupId);
@@ -403,6 +404,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 }
 
                 value.UpdateInfo(item);
+                PhoneGroupList.FirstOrDefault(x => x.GroupId == item.groupId)?.UserCards?.Add(value);
 
                 if (phoneItemMap.TryGetValue(item.id, out var monitorVM))
                 {
@@ -428,12 +430,6 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                     }
                     else
                     {
-                        if (item.groupId != value.Phone.groupId)
-                        {
-                            var group = PhoneGroupList.FirstOrDefault(x => x.GroupId == item.groupId);
-                            group?.UserCards?.Add(value);
-                        }
-
                         monitorVM.PhoneVM = value;
                     }
                 }

@@ -5,7 +5,6 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Runtime.InteropServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
@@ -21,7 +20,6 @@ using ZalveLix.Foundation.Extensions;
 using ZalveLix.Models;
 using ZalveLix.ViewModels;
 using ZalveLix.ViewModels.CloudPhone;
-using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
 
 

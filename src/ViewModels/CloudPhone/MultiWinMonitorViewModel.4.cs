@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Collections.Immutable;
 using System.Diagnostics;
 using System.Linq;
 using System.Net.Security;
@@ -14,9 +13,7 @@ using ZalveLix.Foundation;
 using ZalveLix.Foundation.Controls;
 using ZalveLix.Foundation.Enums;
 using ZalveLix.Models;
-using ZalveLix.SDK.MessageChannels;
 using ZalveLix.ViewModels.CloudPhone;
-using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
 using WatsonWebsocket;
 

@@ -1,8 +1,5 @@
 using System.Collections.Concurrent;
 using System.IO;
-using System.Windows;
-using System.Windows.Data;
-using CommunityToolkit.Mvvm.ComponentModel;
 using Serilog;
 using WatsonWebsocket;
 

@@ -1,14 +1,6 @@
-using Serilog;
-using System.Collections.Concurrent;
 using System.Collections.Immutable;
 using System.IO;
 using System.Net.Http;
-using System.Net.NetworkInformation;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Net.WebSockets;
-using System.Runtime.CompilerServices;
-using System.Text.Json.Nodes;
 using System.Threading.Tasks;
 using System.Windows;
 using ZalveLix.Business;

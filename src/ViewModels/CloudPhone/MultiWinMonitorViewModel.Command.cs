@@ -8,8 +8,6 @@ using Serilog;
 using ZalveLix.Business;
 using ZalveLix.Foundation;
 using ZalveLix.Foundation.Enums;
-using ZalveLix.Models;
-using ZalveLix.Views;
 using ZalveLix.Views.CloudPhone;
 
 namespace ZalveLix.ViewModels.CloudPhone
@@ -67,6 +65,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 		/// </summary>
 		public async void Loaded()
         {
+			Self = this;
 			if (V.UserOptions.IsListMoreGroup) IsPhoneGroup = true;
 			// Stored order values above 5 fall back to 0, so an out-of-range saved option still
 			// maps to a defined sort order.

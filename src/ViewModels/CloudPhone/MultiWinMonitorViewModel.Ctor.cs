@@ -25,6 +25,7 @@ public partial class MultiWinMonitorViewModel
         GroupPanelWidth = new GridLength(280);
         BtnSyncOpText = "同步操作";
         SyncOperateAllEnabled = true;
+        MonitorItemVisibility(NewAddedItemVM, true);
     }
 
     /// <summary>

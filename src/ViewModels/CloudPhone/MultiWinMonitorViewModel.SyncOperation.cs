@@ -1,6 +1,5 @@
 using ZalveLix.Business;
 using ZalveLix.Foundation;
-using ZalveLix.Models;
 using ZalveLix.Views;
 namespace ZalveLix.ViewModels.CloudPhone
 {

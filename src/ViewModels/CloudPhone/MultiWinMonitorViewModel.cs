@@ -7,7 +7,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Net.Http;
-using System.Net.NetworkInformation;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Shapes;
@@ -18,9 +17,6 @@ using ZalveLix.Business;
 using ZalveLix.Foundation;
 using ZalveLix.Foundation.Enums;
 using ZalveLix.Models;
-using ZalveLix.Views;
-using ZalveLix.Views.CloudPhone;
-using System.Windows.Forms;
 
 namespace ZalveLix.ViewModels.CloudPhone;
 

@@ -1,5 +1,4 @@
 using System;
-using System.Windows;
 using CommunityToolkit.Mvvm.ComponentModel;
 using ZalveLix.Views.CloudPhone;
 

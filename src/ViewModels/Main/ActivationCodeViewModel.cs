@@ -1,5 +1,4 @@
 using CommunityToolkit.Mvvm.ComponentModel;
-using QRCoder;
 using Serilog;
 using System;
 using System.Collections.Generic;
