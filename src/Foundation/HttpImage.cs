@@ -6,43 +6,32 @@ using Serilog;
 namespace ZalveLix.Foundation;
 
 /// <summary>
-/// Images of the tiles, loaded once per URL (a local file, else an address Http resolves) and kept until RemoveHttps().
+/// The tiles' preview images, fetched from the service into temporary files: each is read into memory, so its file
+/// is not held open, and RemoveHttps deletes the files still on disk.
 /// </summary>
 public static class HttpImage
 {
-    private static readonly ConcurrentDictionary<string, Task<BitmapImage>> cache = new();
+    private static readonly ConcurrentDictionary<string, byte> files = new();
 
-    /// <summary>The image, or null when the URL is empty or cannot be loaded.</summary>
-    public static async Task<BitmapImage> Load(string url)
+    public static async Task<BitmapImage> Load(string file)
     {
-        if (string.IsNullOrWhiteSpace(url)) return null;
-        var task = cache.GetOrAdd(url, Download);
-        var image = await task;
-        if (image == null) cache.TryRemove(new KeyValuePair<string, Task<BitmapImage>>(url, task));
+        files.TryAdd(file, 0);
+        var image = new BitmapImage();
+        image.BeginInit();
+        image.CacheOption = BitmapCacheOption.OnLoad;
+        image.StreamSource = new MemoryStream(await File.ReadAllBytesAsync(file));
+        image.EndInit();
+        image.Freeze();
         return image;
     }
 
-    /// <summary>Forgets every cached image.</summary>
-    public static void RemoveHttps() => cache.Clear();
-
-    private static async Task<BitmapImage> Download(string url)
+    public static void RemoveHttps()
     {
-        try
+        foreach (var file in files.Keys)
         {
-            var bytes = File.Exists(url) ? await File.ReadAllBytesAsync(url) : await Http.GetBytesAsync(url);
-            if (bytes == null) return null;
-            var image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = new MemoryStream(bytes);
-            image.EndInit();
-            image.Freeze();
-            return image;
-        }
-        catch (Exception ex)
-        {
-            Log.Warning(ex, "HttpImage.Load {Url}", url);
-            return null;
+            try { File.Delete(file); }
+            catch (IOException ex) { Log.Warning(ex, "RemoveHttps {File}", file); }
+            files.TryRemove(file, out _);
         }
     }
 }

@@ -316,16 +316,8 @@ public static class CoreEndpoints
         {
             while (ws.State == WebSocketState.Open)
             {
-                int count = 0;
-                WebSocketReceiveResult r;
-                do
-                {
-                    r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer, count, buffer.Length - count), default);
-                    count += r.Count;
-                } while (!r.EndOfMessage && count < buffer.Length);
-                if (r.MessageType == WebSocketMessageType.Close) break;
-                JsonElement msg;
-                try { msg = JsonDocument.Parse(buffer.AsMemory(0, count)).RootElement; } catch (JsonException) { continue; }
+                if (await ReadJson(ws, buffer) is not { } msg) break;
+                if (msg.ValueKind == JsonValueKind.Undefined) continue;
                 var phone = s.Phone(phoneId);
                 var target = msg.Str("target");
                 var data = msg.Get("data");
@@ -347,6 +339,20 @@ public static class CoreEndpoints
             }
         }
         catch (WebSocketException) { }
+    }
+
+    /// <summary>The next message on the socket as JSON: null when it closes, an undefined element when it is not JSON.</summary>
+    internal static async Task<JsonElement?> ReadJson(WebSocket ws, byte[] buffer)
+    {
+        int count = 0;
+        WebSocketReceiveResult r;
+        do
+        {
+            r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer, count, buffer.Length - count), default);
+            count += r.Count;
+        } while (!r.EndOfMessage && count < buffer.Length);
+        if (r.MessageType == WebSocketMessageType.Close) return null;
+        try { return JsonDocument.Parse(buffer.AsMemory(0, count)).RootElement; } catch (JsonException) { return default(JsonElement); }
     }
 
     /// <summary>The first property of that name at any depth, as text.</summary>

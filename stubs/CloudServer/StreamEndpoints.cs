@@ -51,16 +51,8 @@ public static class StreamEndpoints
         {
             while (ws.State == WebSocketState.Open)
             {
-                int count = 0;
-                WebSocketReceiveResult r;
-                do
-                {
-                    r = await ws.ReceiveAsync(new ArraySegment<byte>(buffer, count, buffer.Length - count), default);
-                    count += r.Count;
-                } while (!r.EndOfMessage && count < buffer.Length);
-                if (r.MessageType == WebSocketMessageType.Close) break;
-                JsonElement cmd;
-                try { cmd = JsonDocument.Parse(buffer.AsMemory(0, count)).RootElement; } catch (JsonException) { continue; }
+                if (await CoreEndpoints.ReadJson(ws, buffer) is not { } cmd) break;
+                if (cmd.ValueKind == JsonValueKind.Undefined) continue;
                 var type = cmd.Str("type");
                 object answer = null;
                 if (type == "screenshot")

@@ -2,7 +2,6 @@ using System.IO;
 using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
-using System.Windows.Media.Imaging;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Serilog;
 using ZalveLix.SDK.MessageChannels;
@@ -164,12 +163,7 @@ public partial class MachineMonitorItemViewModel : ViewModelBase
         {
             var file = await VLogic.ScreenCapCross(PhoneVM.Phone.id, ScreenTypes.JPG, 0.5);
             if (file.IsNullOrWhiteSpace()) return;
-            var image = new BitmapImage();
-            image.BeginInit();
-            image.CacheOption = BitmapCacheOption.OnLoad;
-            image.StreamSource = new MemoryStream(await File.ReadAllBytesAsync(file));
-            image.EndInit();
-            image.Freeze();
+            var image = await HttpImage.Load(file);
             var old = ImageUrl;
             ImageUrl = file;
             PreviewImage = image;
