@@ -36,10 +36,10 @@ public static class VToastBox
             MaxWidth = 400,
             Foreground = state switch
             {
-                VToastState.Success => Brushes.Green,
-                VToastState.Warning => Brushes.DarkOrange,
-                VToastState.Error => Brushes.Red,
-                _ => Brushes.Black
+                VToastState.Success => Brushes.LightGreen,
+                VToastState.Warning => Brushes.Orange,
+                VToastState.Error => Brushes.Tomato,
+                _ => Brushes.White
             }
         };
         text.Inlines.AddRange(content);
@@ -47,6 +47,7 @@ public static class VToastBox
         var window = new Window
         {
             Content = text,
+            Background = Brushes.Black,
             Owner = ownerWindow,
             WindowStyle = WindowStyle.None,
             ResizeMode = ResizeMode.NoResize,

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Windows;
 using System.Windows.Input;
+using System.Windows.Media;
 using CommunityToolkit.Mvvm.ComponentModel;
 using Serilog;
 using ZalveLix.Foundation.AndroidTouch;
@@ -34,7 +35,7 @@ public partial class VMediaChannelViewModel : ViewModelBase
     public ClipboardViewModel ClipboardViewModel { get; } = new();
 
     [ObservableProperty] private bool isSynchronize;
-    [ObservableProperty] private string previewImage;
+    [ObservableProperty] private ImageSource previewImage;
 
     public VMediaChannelViewModel(CloudPhoneModel phone)
     {
@@ -73,7 +74,8 @@ public partial class VMediaChannelViewModel : ViewModelBase
     {
         LoadKeyMapping();
         stream = await MediaStreamClient.CreateAsync(Phone);
-        PreviewImage = await VLogic.ScreenCapCross(Phone.id, ScreenTypes.JPG, 0.8);
+        var file = await VLogic.ScreenCapCross(Phone.id, ScreenTypes.JPG, 0.8);
+        if (file != null) PreviewImage = await HttpImage.Load(file);
     }
 
     public void Unloaded(Window window)

@@ -21,7 +21,7 @@ public partial class MultiWinMonitorViewModel
         PhoneListItemDropHandler = new DropHandler(this);
         Self = this;
         ItemViewSizeMode = VSettings.Get().ItemViewSizeMode;
-        IsPhoneAll = true;
+        IsPhoneAll = !V.UserOptions.IsListMoreGroup;
         GroupPanelWidth = new GridLength(280);
         BtnSyncOpText = "同步操作";
         SyncOperateAllEnabled = true;
