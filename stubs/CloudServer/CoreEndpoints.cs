@@ -115,7 +115,8 @@ public static class CoreEndpoints
                     PhoneIds = phones.Select(p => p.Id).ToList(),
                     PaasMasterId = (master ?? phones[0]).UserCardId,
                 };
-                session.Links = session.PhoneIds.Select(id => $"ws://{ctx.Request.Host}/ws/control/{session.SessionId}/{id}").ToList();
+                // PaaS phones are reached through their message channel, so they get no link here.
+                session.Links = phones.Where(p => p.Platform != "paas").Select(p => $"ws://{ctx.Request.Host}/ws/control/{session.SessionId}/{p.Id}").ToList();
                 s.Sessions[session.SessionId] = session;
                 return CloudState.Ok(new { session.SessionId, session.Links, session.PaasMasterId });
             }

@@ -59,8 +59,8 @@ public partial class MachineMonitorItemViewModel : ViewModelBase
     public void SizeChanged() { }
 
     /// <summary>
-    /// A click on the tile: the add-device tile opens the buy page; in batch mode (or with Shift held) it toggles the
-    /// selection; a synchronised tile becomes the master; otherwise the phone's stream window opens or comes to the front.
+    /// A click on the tile: the add-device tile opens the buy page; a synchronised tile becomes the master; in batch
+    /// mode (or with Shift held) it toggles the selection; otherwise the phone's stream window opens or comes to the front.
     /// </summary>
     public void ClickOpenStreamWindow(MouseButtonEventArgs e)
     {
@@ -70,16 +70,24 @@ public partial class MachineMonitorItemViewModel : ViewModelBase
             V.MainWindow.VM.ToBuy();
             return;
         }
-        if (MultiWinMonitorViewModel.Self?.IsShiftState() == true || IsSelectedMode)
-        {
-            Selected = !Selected;
-            return;
-        }
         if (IsSynchronize)
         {
             MultiWinMonitorViewModel.Self?.SetMaster(this, true);
             return;
         }
+        if (MultiWinMonitorViewModel.Self?.IsShiftState() == true || IsSelectedMode)
+        {
+            Selected = !Selected;
+            return;
+        }
+        OpenStreamWindow();
+    }
+
+    /// <summary>
+    /// Opens the phone's stream window, or brings it to the front when it is already open.
+    /// </summary>
+    public void OpenStreamWindow()
+    {
         var id = PhoneVM.Phone.id;
         if (V.OpenedWindows.TryGetValue(id, out var win))
         {

@@ -75,6 +75,8 @@ namespace ZalveLix.ViewModels.CloudPhone
             // Only cards whose Visible is Visible pass the filter; the view must be refreshed
             // after Visible changes.
             GroupView.Filter = x => (x as PhoneItemViewModel).Visible == Visibility.Visible;
+            // The header shows the number of cards the group holds now.
+            UserCards.CollectionChanged += (_, _) => Count = UserCards.Count;
         }
 
         /// <summary>

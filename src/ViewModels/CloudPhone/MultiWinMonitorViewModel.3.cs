@@ -285,7 +285,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 				}
 				else
 				{
-					mVM.ClickOpenStreamWindow(e);
+					mVM.OpenStreamWindow();
 				}
 			}
 		}
@@ -356,6 +356,8 @@ namespace ZalveLix.ViewModels.CloudPhone
 							// If the reload fails, the old phone object stays and only Refresh
 							// runs.
 							vm.Phone = phoneMode;
+							OrderPhone(RawVMList.Select(x => x.Phone).ToList());
+							await RefreshOrder();
 						}
 					}
 
@@ -775,6 +777,8 @@ namespace ZalveLix.ViewModels.CloudPhone
 
 						mVM = null;
 					}
+					OrderPhone(RawVMList.Select(x => x.Phone).ToList());
+					await RefreshOrder();
 				}
 			}));
 		}

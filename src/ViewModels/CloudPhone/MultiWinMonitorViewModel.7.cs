@@ -83,10 +83,10 @@ namespace ZalveLix.ViewModels.CloudPhone
 
         #region private
         /// <summary>
-        /// Syncs RawVMList, group cards and monitor items with the server list. Entries whose ids
-        /// are gone are removed from RawVMList only.
+        /// Syncs RawVMList, PhoneList, group cards and monitor items with the server list, then ranks
+        /// the phones again and applies the chosen order. Entries whose ids are gone leave all of them.
         /// </summary>
-        public void UpdateAllData(List<CloudPhoneModel> models)
+        public async void UpdateAllData(List<CloudPhoneModel> models)
         {
             var ids = models.Select(x => x.id).ToHashSet();
             lock (RawVMList)
@@ -99,6 +99,9 @@ namespace ZalveLix.ViewModels.CloudPhone
                 foreach (var item in itemsToRemove)
                 {
                     RawVMList.Remove(item);
+                    PhoneList.Remove(item);
+                    PhoneGroupList.ForEach(x => x.UserCards?.Remove(item));
+                    if (phoneItemMap?.TryGetValue(item.Phone.id, out var monitorVM) == true) PhoneItemList.Remove(monitorVM);
                 }
                 var groupDic = new Dictionary<long, PhoneItemViewModel>();
                 if (PhoneGroupList != null)
@@ -128,6 +131,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                     else
                     {
                         RawVMList.Add(newPhone);
+                        PhoneList.Add(newPhone);
                         isAdd = true;
                     }
                     if (groupDic.TryGetValue(x.id, out var v))
@@ -151,7 +155,10 @@ namespace ZalveLix.ViewModels.CloudPhone
                         this.PhoneItemList!.Insert(0, CreateMonitorItemVM(newPhone));
                     }
                 });
+                phoneItemMap = PhoneItemList.ToImmutableDictionary(x => x.PhoneVM.Phone.id);
             }
+            OrderPhone(models);
+            await RefreshOrder();
         }
         #endregion
     }

@@ -32,6 +32,8 @@ namespace ZalveLix.Views.CloudPhone
             Loaded += MultiWinMonitorView_Loaded;
             Unloaded += MultiWinMonitorView_Unloaded;
             SizeChanged += MultiWinMonitorView_SizeChanged;
+            // The view takes keyboard focus when clicked, so its KeyDown / KeyUp see Shift and F5.
+            PreviewMouseDown += (_, _) => { if (!IsKeyboardFocusWithin) Focus(); };
             // 初始化事件处理器
             leftDownHandler = new MouseButtonEventHandler(MainGrid_MouseLeftButtonDown);
             lefUpHandler = new MouseButtonEventHandler(MainGrid_MouseLeftButtonUp);
@@ -88,6 +90,7 @@ namespace ZalveLix.Views.CloudPhone
             {
                 ViewModel.View = this;
             }
+            Focus();
             
         }
 
