@@ -12,5 +12,13 @@ public partial class MainWindow : Window
         DataContext = VM;
         InitializeComponent();
         VM.ToHome();
+        // Unless the options say to exit directly, closing hides the window and the program stays in the tray.
+        Closing += (_, e) =>
+        {
+            if (V.UserOptions.WhetherToExitDirectly) return;
+            e.Cancel = true;
+            Hide();
+            NotifyHandler.ShowIcon();
+        };
     }
 }

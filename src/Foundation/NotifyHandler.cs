@@ -4,6 +4,7 @@ namespace ZalveLix.Foundation;
 
 /// <summary>
 /// Tray balloon notices (WinForms NotifyIcon, created on first use, removed when the program exits).
+/// The icon brings the main window back on a double click and offers 退出 to exit.
 /// </summary>
 public static class NotifyHandler
 {
@@ -18,11 +19,19 @@ public static class NotifyHandler
             dispatcher.InvokeAsync(() => SendPhoneRunNotify(msg));
             return;
         }
+        ShowIcon();
+        icon.ShowBalloonTip(3000, "ZalveLix", msg, System.Windows.Forms.ToolTipIcon.Info);
+    }
+
+    public static void ShowIcon()
+    {
         if (icon == null)
         {
             icon = new System.Windows.Forms.NotifyIcon { Icon = System.Drawing.SystemIcons.Application, Text = "ZalveLix", Visible = true };
+            icon.DoubleClick += (_, _) => { V.MainWindow.Show(); V.MainWindow.Activate(); };
+            icon.ContextMenuStrip = new System.Windows.Forms.ContextMenuStrip();
+            icon.ContextMenuStrip.Items.Add("退出", null, (_, _) => Application.Current.Shutdown());
             Application.Current.Exit += (_, _) => icon.Dispose();
         }
-        icon.ShowBalloonTip(3000, "ZalveLix", msg, System.Windows.Forms.ToolTipIcon.Info);
     }
 }

@@ -29,6 +29,11 @@ public partial class VMediaChannelViewModel : ViewModelBase
     /// </summary>
     private bool pauseSendControl;
 
+    /// <summary>
+    /// The last phone window opened, whose place the overlay option takes.
+    /// </summary>
+    private static Window lastWindow;
+
     public CloudPhoneModel Phone { get; }
     public List<CloudPhoneModel> PhoneList { get; set; } = new();
     public Action Closed { get; set; }
@@ -48,12 +53,13 @@ public partial class VMediaChannelViewModel : ViewModelBase
     }
 
     /// <summary>
-    /// Applies the saved position and size of the phone's window and its sync state.
+    /// Applies the saved position and size of the phone's window (sync windows, which the sync
+    /// arrangement places) or the options' width and place (others), and its sync state.
     /// </summary>
     public static void Set(Window window, long id, bool isSync)
     {
         var data = VSQLite.Select<PhoneWindowDataModel, long>(id);
-        if (data != null && data.Width > 0 && data.Height > 0)
+        if (isSync && data != null && data.Width > 0 && data.Height > 0)
         {
             window.WindowStartupLocation = WindowStartupLocation.Manual;
             window.Left = data.X;
@@ -61,6 +67,17 @@ public partial class VMediaChannelViewModel : ViewModelBase
             window.Width = data.Width;
             window.Height = data.Height;
         }
+        else if (!isSync)
+        {
+            // Width 480, 320 or the custom size; the height keeps the window's proportions.
+            var width = V.UserOptions.IsCustomWindow && int.TryParse(V.UserOptions.WindowSize, out var size) ? size : V.UserOptions.Is320Window ? 320 : 480;
+            window.Height = window.Height * width / window.Width;
+            window.Width = width;
+            if (V.UserOptions.IsCenterWindow) window.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+            else if (V.UserOptions.IsOverlayWindow && lastWindow != null) (window.Left, window.Top) = (lastWindow.Left, lastWindow.Top);
+            else if (V.UserOptions.IsPosWindow && data != null) (window.Left, window.Top) = (data.X, data.Y);
+        }
+        lastWindow = window;
 
         if (window is VMediaChannelView view)
         {

@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 
 namespace ZalveLix.Views.Main;
 
@@ -11,6 +12,23 @@ public partial class UserSecondaryPasswordView : UserControl
     public UserSecondaryPasswordView()
     {
         InitializeComponent();
+    }
+
+    /// <summary>
+    /// Digits only, as the Auth page's password box: space goes through PreviewKeyDown, the rest
+    /// through PreviewTextInput.
+    /// </summary>
+    private void txtPwd_PreviewKeyDown(object sender, KeyEventArgs e)
+    {
+        if (e.Key == Key.Space)
+        {
+            e.Handled = true;
+        }
+    }
+
+    private void txtPwd_PreviewTextInput(object sender, TextCompositionEventArgs e)
+    {
+        e.Handled = !e.Text.IsNumber();
     }
 
     private async void btnOK_Click(object sender, RoutedEventArgs e)
