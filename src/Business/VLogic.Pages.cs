@@ -12,15 +12,12 @@ public static partial class VLogic
     /// <summary>
     /// pwd is the password as V.GetRsaPassword encrypts it.
     /// </summary>
-    public static async Task<ApiResult> SetSecondaryPassword(string pwd) =>
-        (await Http.PostAsync(ApiUri.SetSecondaryPassword, new { password = pwd }.Json(), V.AuthorizationHeader)).Json<ApiResult>();
+    public static Task<ApiResult> SetSecondaryPassword(string pwd) => Post(ApiUri.SetSecondaryPassword, new { password = pwd });
 
     /// <summary>
     /// data: {title, content} of the agreement with that index.
     /// </summary>
-    public static async Task<ApiResult> GetAgreement(string index) =>
-        (await Http.PostAsync(ApiUri.GetAgreement, new { index }.Json(), V.AuthorizationHeader)).Json<ApiResult>();
+    public static Task<ApiResult> GetAgreement(string index) => Post(ApiUri.GetAgreement, new { index });
 
-    public static async Task<ApiResult<List<OrderModel>>> GetAddedValueServiceOrders() =>
-        (await Http.PostAsync(ApiUri.GetAddedValueServiceOrders, "{}", V.AuthorizationHeader)).Json<ApiResult<List<OrderModel>>>();
+    public static Task<ApiResult<List<OrderModel>>> GetAddedValueServiceOrders() => Post<List<OrderModel>>(ApiUri.GetAddedValueServiceOrders);
 }

@@ -4,5 +4,4 @@ public class UpgradeVersionInfoModel
 {
     public string newVersion { get; set; }
     public string newVersionInfo { get; set; }
-    public string downloadUrl { get; set; }
 }

@@ -28,7 +28,6 @@ public partial class CloudState
 
     public string NewVersion = "v1.1.0";
     public string NewVersionInfo = "1. 新增激活码批量续费&&2. 修复已知问题";
-    public string DownloadUrl = "http://127.0.0.1:5080/download/ZalveLix-1.1.0.exe";
 
     public List<AddedValueOrder> Orders = new()
     {

@@ -103,6 +103,8 @@ public partial class CloudState
     public readonly RSA Rsa = RSA.Create(1024);
     /// <summary>How long a reboot, reset, device change or power on/off takes.</summary>
     public int OperationMs = 3000;
+    /// <summary>How far the service's clock runs ahead of the local one.</summary>
+    public TimeSpan ClockOffset;
     readonly ConcurrentDictionary<WebSocket, SemaphoreSlim> listeners = new();
 
     public CloudState()

@@ -100,7 +100,7 @@ public static class CoreEndpoints
         });
         app.MapGet("/api/phone/screen/{id}.png", (long id) => s.Phone(id) == null ? Results.NotFound() : Results.Bytes(CloudState.PreviewPng, "image/png"));
 
-        app.MapPost("/api/system/time", (JsonElement b) => CloudState.Ok(DateTimeOffset.Now.ToUnixTimeMilliseconds()));
+        app.MapPost("/api/system/time", (JsonElement b) => CloudState.Ok((DateTimeOffset.Now + s.ClockOffset).ToUnixTimeMilliseconds()));
 
         app.MapPost("/api/multiControl/start", (JsonElement b, HttpContext ctx) =>
         {

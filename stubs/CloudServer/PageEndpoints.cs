@@ -24,7 +24,7 @@ public static class PageEndpoints
                 : CloudState.Fail("协议不存在", 404));
 
         app.MapGet("/api/app/upgrade", () => CloudState.Ok(
-            new { newVersion = state.NewVersion, newVersionInfo = state.NewVersionInfo, downloadUrl = state.DownloadUrl },
+            new { newVersion = state.NewVersion, newVersionInfo = state.NewVersionInfo },
             root: new() { ["newVersion"] = state.NewVersion }));
 
         app.MapPost("/api/order/addedValueList", (JsonElement b) =>

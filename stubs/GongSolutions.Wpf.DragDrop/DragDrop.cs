@@ -1,7 +1,6 @@
 // Stand-in for the gong-wpf-dragdrop package (GongSolutions.Wpf.DragDrop), which no registry here
 // serves: the attached properties IsDragSource / IsDropTarget / DropHandler doing a real WPF drag
 // and drop of an ItemsControl's items, and the IDropTarget / IDropInfo the handler implements.
-using System.Collections;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -28,28 +27,14 @@ namespace GongSolutions.Wpf.DragDrop
         /// <summary>The item under the mouse, or null.</summary>
         object TargetItem { get; }
 
-        IEnumerable TargetCollection { get; }
-
-        /// <summary>Index in the target's items before which the data would go.</summary>
-        int InsertIndex { get; }
-
-        UIElement VisualTarget { get; }
-
         DragDropEffects Effects { get; set; }
-
-        /// <summary>Kept for the package's API; this stand-in draws no adorner.</summary>
-        Type DropTargetAdorner { get; set; }
     }
 
     internal class DropInfo : IDropInfo
     {
         public object Data { get; init; }
         public object TargetItem { get; init; }
-        public IEnumerable TargetCollection { get; init; }
-        public int InsertIndex { get; init; }
-        public UIElement VisualTarget { get; init; }
         public DragDropEffects Effects { get; set; }
-        public Type DropTargetAdorner { get; set; }
     }
 
     public static class DragDrop
@@ -102,16 +87,16 @@ namespace GongSolutions.Wpf.DragDrop
             }
         }
 
-        /// <summary>The item (and its container) under the mouse: an ItemsControl's item, else the element's DataContext.</summary>
-        private static (object item, FrameworkElement container) ItemAt(object sender, object originalSource)
+        /// <summary>The item under the mouse: an ItemsControl's item, else the element's DataContext.</summary>
+        private static object ItemAt(object sender, object originalSource)
         {
             if (sender is ItemsControl itemsControl)
             {
                 if (originalSource is DependencyObject source && itemsControl.ContainerFromElement(source) is FrameworkElement container)
-                    return (itemsControl.ItemContainerGenerator.ItemFromContainer(container), container);
-                return (null, null);
+                    return itemsControl.ItemContainerGenerator.ItemFromContainer(container);
+                return null;
             }
-            return ((sender as FrameworkElement)?.DataContext, sender as FrameworkElement);
+            return (sender as FrameworkElement)?.DataContext;
         }
 
         // Tunnelling: the innermost drag source sees the press last, so its item wins.
@@ -120,7 +105,7 @@ namespace GongSolutions.Wpf.DragDrop
             // Pressing a scroll bar or a text box inside the item scrolls or edits, it does not drag.
             for (var d = e.OriginalSource as DependencyObject; d != null && d != sender; d = d is Visual ? VisualTreeHelper.GetParent(d) : LogicalTreeHelper.GetParent(d))
                 if (d is ScrollBar or TextBoxBase or PasswordBox) return;
-            var (item, _) = ItemAt(sender, e.OriginalSource);
+            var item = ItemAt(sender, e.OriginalSource);
             if (item == null) return;
             dragSource = (UIElement)sender;
             dragItem = item;
@@ -146,21 +131,10 @@ namespace GongSolutions.Wpf.DragDrop
 
         private static DropInfo CreateDropInfo(object sender, DragEventArgs e)
         {
-            var (item, container) = ItemAt(sender, e.OriginalSource);
-            var itemsControl = sender as ItemsControl;
-            int index = itemsControl?.Items.Count ?? 0;
-            if (itemsControl != null && container != null)
-            {
-                index = itemsControl.ItemContainerGenerator.IndexFromContainer(container);
-                if (e.GetPosition(container).X > container.ActualWidth / 2) index++;
-            }
             return new DropInfo
             {
                 Data = e.Data.GetDataPresent(Format) ? e.Data.GetData(Format) : e.Data,
-                TargetItem = item,
-                TargetCollection = itemsControl?.ItemsSource ?? itemsControl?.Items,
-                InsertIndex = index,
-                VisualTarget = (UIElement)sender,
+                TargetItem = ItemAt(sender, e.OriginalSource),
                 Effects = DragDropEffects.None,
             };
         }

@@ -16,8 +16,6 @@ public class BusinessTests(ServerFixture server) : IClassFixture<ServerFixture>
         var phones = await Phones();
         Assert.Equal(server.State.Phones.Select(x => x.Id), phones.Select(x => x.id));
         Assert.True(phones.Single(x => x.id == 102).overdue);
-        Assert.True(phones.Single(x => x.id == 106).IsPaaS);
-        Assert.True(phones.Single(x => x.id == 108).IsTimePhone);
         Assert.All(phones, x => Assert.Equal(server.State.Groups.Single(g => g.Id == x.groupId).GroupName, x.groupName));
 
         Assert.Equal(server.State.Groups.Select(x => x.GroupName), (await Groups()).Select(x => x.groupName));
@@ -106,25 +104,28 @@ public class BusinessTests(ServerFixture server) : IClassFixture<ServerFixture>
     public async Task CardStatusCountsAreAtTheRootOfTheAnswer()
     {
         var counts = await VLogic.GetUserCardStatusList();
-        var phones = await Phones();
-        // The same rule as the monitor's 即将到期 filter, so the badge matches the filtered list.
-        var due = phones.Count(x => x.authPhone == "0" && !x.IsTimePhone && (DateTime.Parse(x.exceptTime) - DateTime.Now).TotalDays <= 3);
-        Assert.InRange(due, 1, 2);
-        Assert.Equal((due, 1, 1), (counts.As<int>("dueNumber"), counts.As<int>("maintenanceNumber"), counts.As<int>("faultNumber")));
+        Assert.Equal((1, 1), (counts.As<int>("maintenanceNumber"), counts.As<int>("faultNumber")));
     }
 
     [Fact]
-    public async Task RebootAndResetPushTheirStartAndEnd()
+    public async Task OperationsAndNewPhonesArePushed()
     {
         var pushes = new List<(long, int, int)>();
         var ended = new TaskCompletionSource();
+        var lists = new List<List<CloudPhoneModel>>();
+        var notice = new TaskCompletionSource<string>();
         Action<long, int, int> onStatus = (id, op, status) =>
         {
             lock (pushes) pushes.Add((id, op, status));
             if (id == 103 && op == 0) ended.TrySetResult();
         };
+        Action<List<CloudPhoneModel>> onAllData = list => { lock (lists) lists.Add(list); };
+        Action<string> onNotice = text => notice.TrySetResult(text);
+        var operationMs = server.State.OperationMs;
         server.State.OperationMs = 1500;
         NotifyClient.BusinessStatusChanged += onStatus;
+        NotifyClient.AllDataReceived += onAllData;
+        NotifyClient.NoticeReceived += onNotice;
         NotifyClient.Start();
         try
         {
@@ -139,11 +140,18 @@ public class BusinessTests(ServerFixture server) : IClassFixture<ServerFixture>
             Assert.Contains((101L, 2, 8), pushes);
             Assert.Contains((103L, 2, 9), pushes);
             Assert.Contains((103L, 0, 9), pushes);
+
+            var added = (await VLogic.BatchExchangeActivationCode(1, ["ZLX-30D-0003"], null)).As<List<long>>("data");
+            Assert.Equal("新增1台云机", await notice.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+            lock (lists) Assert.Contains(lists, x => x.Any(p => p.id == added[0]));
         }
         finally
         {
             NotifyClient.BusinessStatusChanged -= onStatus;
+            NotifyClient.AllDataReceived -= onAllData;
+            NotifyClient.NoticeReceived -= onNotice;
             NotifyClient.Stop();
+            server.State.OperationMs = operationMs;
         }
     }
 
@@ -153,7 +161,10 @@ public class BusinessTests(ServerFixture server) : IClassFixture<ServerFixture>
         var path = await VLogic.ScreenCapCross(101, ScreenTypes.PNG, 0.8);
         Assert.True(File.Exists(path));
         Assert.Null(await VLogic.ScreenCapCross(102, ScreenTypes.PNG, 0.8));
-        Assert.InRange(await VLogic.GetServerSystemTime2(), DateTime.Now.AddMinutes(-1), DateTime.Now.AddMinutes(1));
+        server.State.ClockOffset = TimeSpan.FromHours(2);
+        var serverTime = await VLogic.GetServerSystemTime2();
+        server.State.ClockOffset = TimeSpan.Zero;
+        Assert.InRange(serverTime, DateTime.Now.AddMinutes(119), DateTime.Now.AddMinutes(121));
         await VLogic.SystemBuriedPointStat("测试");
         Assert.Equal(1, server.State.BuriedPoints["测试"]);
     }

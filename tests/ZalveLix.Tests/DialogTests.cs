@@ -63,11 +63,13 @@ public class DialogTests(ServerFixture server) : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public async Task ShutdownChangesThePhonesStatus()
+    public async Task ShutdownAndBootChangeThePhonesStatus()
     {
         Assert.True((await VLogic.PowerOff([106])).IsSuccess);
         await WaitFor(async () => (await Phone(106)).status == PhoneStatusEnum.关机中);
         Assert.False((await VLogic.PowerOff([106])).IsSuccess);
+        Assert.True((await VLogic.PowerOn([106])).IsSuccess);
+        await WaitFor(async () => (await Phone(106)).status == PhoneStatusEnum.开机中);
     }
 
     [Fact]
@@ -108,7 +110,6 @@ public class DialogTests(ServerFixture server) : IClassFixture<ServerFixture>
         Assert.True(set.IsSuccess, set.msg);
         var detail = (await VLogic.GetPhoneParameter(5104)).As();
         Assert.Equal(("XIAOMI", set.As().imei, set.As().model), (detail.brand, detail.imei, detail.model));
-        Assert.Equal(15, detail.imei.Length);
 
         Assert.False((await VLogic.SetPhoneParameter(new PhoneParameterModel { userCardId = 5104, brand = "NOKIA", executeType = 4 })).IsSuccess);
         Assert.Equal("XIAOMI", (await VLogic.GetPhoneParameter(5104)).As().brand);

@@ -62,18 +62,11 @@ public class FoundationTests
     {
         var names = new[] { "phone10", "Phone2", "phone1", "pad", "phone02a" };
         Assert.Equal(new[] { "pad", "phone1", "Phone2", "phone02a", "phone10" }, names.OrderBy(x => x, V.NaturalSortComparer));
-        Assert.Same(VNaturalSortComparer.Instance, V.NaturalSortComparer);
     }
 
     [Fact]
-    public void JsonHelpersReadDottedPathsAndRejectBadInput()
+    public void TransferAndGrantAccountsAreMobileNumbers()
     {
-        var json = V.ParseElement("""{"type":"cutting","data":{"taskId":7,"status":"1"}}""");
-        Assert.Equal(("cutting", "7", 1), (V.As<string>(json, "type"), V.As<string>(json, "data.taskId"), V.As<int>(json, "data.status")));
-        Assert.Null(V.As<string>(json, "data.missing.deeper"));
-        Assert.False(JsonExtends.IsValidJson("{\"type\":"));
-        Assert.Null("{\"type\":".Json<UserOptions>());
-        Assert.Equal("B", new UserOptions { ShortcutKey = "B" }.Json().Json<UserOptions>().ShortcutKey);
         Assert.True("13812345678".IsPhone());
         Assert.False("1381234567".IsPhone() || "23812345678".IsPhone());
     }

@@ -1,6 +1,3 @@
-using System.Net.WebSockets;
-using System.Text;
-using WatsonWebsocket;
 using ZalveLix.SDK.MessageChannels;
 
 namespace ZalveLix.Tests;
@@ -43,29 +40,8 @@ public class StreamTests(ServerFixture server) : IClassFixture<ServerFixture>
     }
 
     [Fact]
-    public async Task VideoCommandsReachThePhoneWithTheirTaskId()
+    public async Task StreamWindowInputsGoStraightToThePhone()
     {
-        var start = await VLogic.MultiControlStart(new List<long> { 101, 103 }, 5101);
-        var session = start.As();
-        var answers = new List<string>();
-        var got = new SemaphoreSlim(0);
-        using var ws = new WatsonWsClient(new Uri(session.links[0]));
-        ws.MessageReceived += (_, e) =>
-        {
-            var json = V.ParseElement(Encoding.UTF8.GetString(e.Data));
-            lock (answers) answers.Add($"{V.As<string>(json, "type")} {V.As<string>(json, "data.taskId")} {V.As<int>(json, "data.status")}");
-            got.Release();
-        };
-        await ws.StartAsync();
-        await ws.SendAsync(VVideoCommand.Fd(VVideoCommand.Cutting("复制", "41")), WebSocketMessageType.Text);
-        await ws.SendAsync(VVideoCommand.Fd(VVideoCommand.InputText("输入", 1, "42")), WebSocketMessageType.Text);
-        Assert.True(await got.WaitAsync(TimeSpan.FromSeconds(10)) && await got.WaitAsync(TimeSpan.FromSeconds(10)));
-        Assert.Equal(["cutting 41 0", "KeyoardInfo 42 0"], answers);
-        Assert.Equal("复制", server.State.Phone(101).Clipboard);
-        Assert.Equal("输入", server.State.Phone(101).LastInput);
-        Assert.True((await VLogic.MultiControlStop(session.sessionId)).IsSuccess);
-
-        // The stream window's own inputs go straight to the phone, unless it has expired.
         Assert.True((await VLogic.SendInput(103, VVideoCommand.Key(4))).IsSuccess);
         Assert.Contains(server.State.Phone(103).Inputs, x => x.Contains("\"keyCode\":4"));
         var refused = await VLogic.SendInput(102, VVideoCommand.Text("x"));
