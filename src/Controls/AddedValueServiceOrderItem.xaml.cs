@@ -92,12 +92,13 @@ public partial class AddedValueServiceOrderItem : UserControl
                 var minute = dt.Minutes;
                 var second = dt.Seconds;
                 // Counts a local copy once per second rather than re-reading the clock. The ??=
-                // keeps a repeated Loaded event from starting a second timer.
+                // keeps a repeated Loaded event from starting a second timer; Start resumes the
+                // one that Unloaded stopped.
                 timer ??= VTimer.Timer(1000, t =>
                 {
                     second--;
                     // 分钟走完了但是补位秒存在
-                    if (minute > 0 && second <= 0)
+                    if (minute > 0 && second < 0)
                     {
                         // 秒位还没走完  增加分钟补位
                         second = 59;
@@ -108,8 +109,9 @@ public partial class AddedValueServiceOrderItem : UserControl
                     }
 
                     // 倒计时走完
-                    if (minute == 0 && second == 0)
+                    if (minute == 0 && second <= 0)
                     {
+                        second = 0;
                         timer?.Stop();
                         timer = null;
                     }
@@ -117,6 +119,7 @@ public partial class AddedValueServiceOrderItem : UserControl
                     var strTime = $"{minute:00}:{second:00}";
                     lbTimer.Content = strTime;
                 });
+                timer.Start();
             }
         }
 
@@ -127,8 +130,8 @@ public partial class AddedValueServiceOrderItem : UserControl
     }
 
     /// <summary>
-    /// Stopping here but not clearing the field means a later Loaded event keeps the same stopped
-    /// timer and does not start a new one.
+    /// Stopping here but not clearing the field means a later Loaded event starts the same timer
+    /// again, with the time it had left, rather than a new one.
     /// </summary>
     private void UserControl_Unloaded(object sender, RoutedEventArgs e)
     {

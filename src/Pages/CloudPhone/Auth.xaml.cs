@@ -55,7 +55,7 @@ namespace ZalveLix.Pages.CloudPhone
                 var phonedata = cmbChoosePhone.SelectedItem as CloudPhoneModel;
                 // With no phone selected the days check is skipped and any parsed number counts as
                 // valid. A warning toast fires on every keystroke while the value stays too large.
-                if (phonedata != null && nameTime * 1440 > phonedata.validTime)//授权时间大于了云手机有效期
+                if (phonedata != null && nameTime * 1440L > phonedata.validTime)//授权时间大于了云手机有效期
                 {
                     VToastBox.ShowWarning("授权天数不可超过云手机的有效期");
                 }

@@ -312,7 +312,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
         var ret = RawVMList.Where(x => search.Any(y => x.Phone.diskName.ToLower().Contains(y) || x.Phone.resourceId.ToString().Contains(y)));
         return phoneItemOrder switch
         {
-            PhoneItemOrder.NameDesc => ret.OrderByDescending(x => x.Phone.diskName).ToList(),
+            PhoneItemOrder.NameDesc => ret.OrderByDescending(x => x.Phone.diskName, V.NaturalSortComparer).ToList(),
             PhoneItemOrder.TimeAsc => ret.OrderBy(x => x.Phone.validTime).ToList(),
             PhoneItemOrder.TimeDesc => ret.OrderByDescending(x => x.Phone.validTime).ToList(),
             PhoneItemOrder.CreateTimeAsc => ret.OrderBy(x => x.Phone.ctime).ToList(),

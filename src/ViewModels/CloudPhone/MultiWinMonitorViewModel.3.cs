@@ -355,7 +355,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 						{
 							// If the reload fails, the old phone object stays and only Refresh
 							// runs.
-							vm.Phone = phoneMode;
+							vm.Phone = mVM.PhoneVM.Phone = phoneMode;
 							OrderPhone(RawVMList.Select(x => x.Phone).ToList());
 							await RefreshOrder();
 						}
@@ -704,9 +704,11 @@ namespace ZalveLix.ViewModels.CloudPhone
 			var ids = PhoneSelectedList.Values.Select(x => x.PhoneVM.Phone.resourceId.ToString()).ToList();
 			var timeNow = DateTime.Now.ToCommonStr();
 
-			// The folder name holds every selected ID, including devices skipped above, plus the
-			// current time. With many devices selected the name can grow long.
-			var newPath = $"{path}/截图 {string.Join(",", ids)} {timeNow}";
+			// The folder name holds the selected IDs, including devices skipped above, plus the
+			// current time. A long ID list is cut and ends with the count, so the name stays
+			// within the file system's limit.
+			var idText = string.Join(",", ids);
+			var newPath = $"{path}/截图 {(idText.Length > 100 ? $"{idText[..100]}等{ids.Count}台" : idText)} {timeNow}";
 
 			// A folder with the same name is deleted with its contents, so the output holds only
 			// this run's captures.

@@ -210,7 +210,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
 
     public void OpenViewModePopup()
     {
-        ViewSizePopup = true;
+        ViewModePopup = true;
     }
 
     public void OpenViewSizePopup()
@@ -411,11 +411,11 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 });
                 await client.StartAsync();
                 // The 500 ms wait lets Connected settle before it is checked; links that still
-                // aren't connected are logged and skipped.
+                // aren't connected are logged and skipped, and stopped with the others.
                 await Task.Delay(500);
+                clients.Add(client);
                 if (client.Connected)
                 {
-                    clients.Add(client);
                     Serilog.Log.Information("OneGroupControl WebSocket发送：{0}", command);
                     await client.SendAsync($"{{\r\n    \"type\":\"fd\",\r\n    \"data\":{command}\r\n}}");
                 }

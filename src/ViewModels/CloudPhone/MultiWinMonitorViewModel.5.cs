@@ -181,7 +181,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             var info = Self?.OrderPhoneSelectedList();
             // The number sent is the smaller of the text count and the selected phone count. For
             // example, 5 texts and 3 selected phones send 3 texts, and the rest are dropped.
-            int count = (texts.Count > info?.Count) ? info.Count : texts.Count;
+            int count = Math.Min(texts.Count, info?.Count ?? 0);
             if (count <= 0)
             {
                 return copys;

@@ -91,12 +91,12 @@ namespace ZalveLix.ViewModels.CloudPhone
 
                         winPushFlow.Show();
 
-                        // The server master is changed only when asked to check and the session's
-                        // recorded master differs from this phone's card id; a null reply keeps
+                        // The server master is changed only when asked to check, a session is set and
+                        // the session's recorded master differs from this phone's card id; a null reply keeps
                         // the previous id.
-                        if (isCheckPaas && multiControlModel?.paasMasterId != vm.PhoneVM.Phone.userCardId)
+                        if (isCheckPaas && multiControlModel != null && multiControlModel.paasMasterId != vm.PhoneVM.Phone.userCardId)
                         {
-                            var changeModel = await VLogic.MultiControlChangeMaster(multiControlModel!.sessionId, vm.PhoneVM.Phone.userCardId);
+                            var changeModel = await VLogic.MultiControlChangeMaster(multiControlModel.sessionId, vm.PhoneVM.Phone.userCardId);
                             multiControlModel.paasMasterId = changeModel?.paasMasterId ?? multiControlModel.paasMasterId;
                         }
                     }

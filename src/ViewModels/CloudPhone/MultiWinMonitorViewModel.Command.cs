@@ -276,7 +276,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 					var result = new List<PhoneItemViewModel>();
 					foreach (var group in PhoneGroupList)
 					{
-						foreach (var item in group.UserCards)
+						foreach (var item in group.UserCards ?? [])
 						{
 							if (condition.Invoke(item))
 							{
@@ -295,7 +295,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 				{
 					foreach (var group in PhoneGroupList)
 					{
-						foreach (var item in group.UserCards) item.Visible = Visibility.Visible;
+						foreach (var item in group.UserCards ?? []) item.Visible = Visibility.Visible;
 					}
 					ShowItems();
 				}
