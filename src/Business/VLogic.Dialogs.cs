@@ -69,7 +69,7 @@ public static partial class VLogic
         var result = new ApiResult { status = -1, msg = "请选择云机" };
         foreach (var id in ids)
         {
-            result = await Post(ApiUri.ChangePhone, new di<long, string, string, string>(id, "", "", ""));
+            result = await Post(ApiUri.ChangePhone, new IdRequest<long, string, string, string>(id, "", "", ""));
             if (!result.IsSuccess) break;
         }
         return result;

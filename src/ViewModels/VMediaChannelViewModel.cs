@@ -83,7 +83,7 @@ public partial class VMediaChannelViewModel : ViewModelBase
         {
             view.ViewModel.IsSynchronize = isSync;
             view.ViewModel.SetPauseSendControl(isSync);
-            if (isSync) view.ViewModel.Synchronized2();
+            if (isSync) view.ViewModel.UpdateSyncDeviceCount();
         }
     }
 
@@ -121,7 +121,7 @@ public partial class VMediaChannelViewModel : ViewModelBase
     /// <summary>
     /// The sync master's clipboard sends to every selected phone.
     /// </summary>
-    public void Synchronized2()
+    public void UpdateSyncDeviceCount()
     {
         ClipboardViewModel.SyncOpDeviceCount = Math.Max(1, MultiWinMonitorViewModel.Self?.PhoneSelectedList?.Count ?? 1);
     }

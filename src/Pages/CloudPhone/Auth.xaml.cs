@@ -263,8 +263,8 @@ namespace ZalveLix.Pages.CloudPhone
             // Maps the filter label to the API type: "授权" is 1, "被授权" is 2, anything else (全部) is
             // an empty string for all records.
             ApiResult<List<AuthRecordModel>> response = await VLogic.GetAuthRecords(txtSerach.Text, txtAuthTypeStr.Text == "授权" ? "1" : (txtAuthTypeStr.Text == "被授权" ? "2" : ""));
-            List<AuthRecordModel> sortList = response.As() ?? new List<AuthRecordModel>();
-            if (sortList.Count > 0)
+            List<AuthRecordModel> records = response.As() ?? new List<AuthRecordModel>();
+            if (records.Count > 0)
             {
                 xAutoReport.Visibility = Visibility.Visible;
                 this.spEmpty.Visibility = Visibility.Collapsed;
@@ -276,7 +276,7 @@ namespace ZalveLix.Pages.CloudPhone
                 xAutoReport.Visibility = Visibility.Visible;
                 this.spEmpty.Visibility = Visibility.Visible;
             }
-            this.xAutoReport.ItemsSource = sortList;
+            this.xAutoReport.ItemsSource = records;
         }
 
         private void btnbuyPhone_Click(object sender, RoutedEventArgs e)

@@ -17,7 +17,7 @@ public partial class NoneOpWindow : Window
     /// Seconds left. The zero check in Timer_Tick runs before the decrement, so this uint never
     /// wraps.
     /// </summary>
-    private uint ms = 10;
+    private uint secondsLeft = 10;
 
     public NoneOpWindow()
     {
@@ -44,15 +44,15 @@ public partial class NoneOpWindow : Window
     {
         // The label shows 10 down to 1 on ticks one to ten, and tick eleven closes, so it is about
         // 11 seconds after Loaded.
-        if (ms == 0)
+        if (secondsLeft == 0)
         {
             isExit = true;
             Close();
             return;
         }
 
-        btnCancel.Content = $"退出({ms}秒)";
-        ms--;
+        btnCancel.Content = $"退出({secondsLeft}秒)";
+        secondsLeft--;
     }
 
 

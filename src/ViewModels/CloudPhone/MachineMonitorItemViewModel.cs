@@ -122,7 +122,7 @@ public partial class MachineMonitorItemViewModel : ViewModelBase
     /// <summary>
     /// Saves a screenshot of the phone into the cutscreen folder of the temp directory.
     /// </summary>
-    public async Task ShortCat()
+    public async Task SaveScreenShot()
     {
         var file = await VLogic.ScreenCapCross(PhoneVM.Phone.id, ScreenTypes.JPG, 1);
         if (file.IsNullOrWhiteSpace()) return;

@@ -43,7 +43,7 @@ public partial class MultiWinMonitorViewModel
         {
             if (dropInfo.Data is not MultiWinMonitorGroupViewModel source || dropInfo.TargetItem is not MultiWinMonitorGroupViewModel target) return;
             owner.ReorderGroups(source, target);
-            owner.ban();
+            owner.SaveGroupOrder();
         }
     }
 }

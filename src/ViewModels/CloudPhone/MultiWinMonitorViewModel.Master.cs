@@ -35,7 +35,7 @@ namespace ZalveLix.ViewModels.CloudPhone
                     {
                         vmedia.ViewModel.IsSynchronize = true;
 
-                        vmedia.ViewModel.Synchronized2();
+                        vmedia.ViewModel.UpdateSyncDeviceCount();
 
                         MainMediaSyncVM = vmedia.ViewModel;
                         MainMediaSyncVM.SetPauseSendControl(true);

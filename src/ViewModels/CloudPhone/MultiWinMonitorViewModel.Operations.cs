@@ -336,7 +336,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 				win.Dispatcher.Invoke(win.Close);
 			}
 
-			var result = (await Http.PostAsync(ApiUri.ChangePhone, new di<long, string, string, string>(vm.Phone.id, "", "", "").Json(), V.AuthorizationHeader)).Json<ApiResult>();
+			var result = (await Http.PostAsync(ApiUri.ChangePhone, new IdRequest<long, string, string, string>(vm.Phone.id, "", "", "").Json(), V.AuthorizationHeader)).Json<ApiResult>();
 			if (result?.IsSuccess == true)
 			{
 				VToastBox.ShowSuccess("更换成功");

@@ -29,7 +29,7 @@ public partial class MultiWinMonitorViewModel : ViewModelBase {
     /// Saves the user's group order. Any exception is caught and logged here, so a failed save
     /// never leaves this method.
     /// </summary>
-    private async void ban() {
+    private async void SaveGroupOrder() {
         try {
             // Each group is stored with its current position in PhoneGroupList, so the third group
             // gets index 2. An empty list yields an empty array.

@@ -26,35 +26,35 @@ namespace ZalveLix.ViewModels.CloudPhone
             }
             // Takes a copy of the selection so later changes to PhoneSelectedList don't affect
             // this run.
-            var cats = PhoneSelectedList.Values.ToList();
-            foreach (var item in cats)
+            var phones = PhoneSelectedList.Values.ToList();
+            foreach (var item in phones)
             {
                 // Mounts run one at a time and must finish first, because the next steps split
                 // phones on whether MediaStreamClient is null.
                 await item.GetCloudPhoneMount();
             }
-            await Parallel.ForEachAsync(cats.Where(x => x.MediaStreamClient == null), async (x, token) =>
+            await Parallel.ForEachAsync(phones.Where(x => x.MediaStreamClient == null), async (x, token) =>
             {
-                await x.ShortCat();
+                await x.SaveScreenShot();
             });
-            foreach (var item in cats.Where(x => x.MediaStreamClient != null))
+            foreach (var item in phones.Where(x => x.MediaStreamClient != null))
             {
-                var itemestream = item.MediaStreamClient;
-                if (itemestream == null)
+                var stream = item.MediaStreamClient;
+                if (stream == null)
                 {
                     continue;
                 }
                 // The callback runs later, so the success toast and folder opening below can come
                 // before these downloads finish. Only code 0 with non-blank image data gets
                 // downloaded.
-                itemestream.ScreenShotStatus = (code, imageData) =>
+                stream.ScreenShotStatus = (code, imageData) =>
                 {
                     if (code == 0 && !string.IsNullOrWhiteSpace(imageData))
                     {
                         item.MediaStreamClient?.DownloadFile(imageData);
                     }
                 };
-                itemestream.ScreenShot();
+                stream.ScreenShot();
             }
             VToastBox.ShowSuccess("截图成功");
             // Waits a short fixed time before opening the folder, so fast captures can land in it.
@@ -141,14 +141,14 @@ namespace ZalveLix.ViewModels.CloudPhone
                     else
                     {
                         // The indexer throws when groupId has no entry in groupItemMap.
-                        var gitem = this.groupItemMap[x.groupId];
-                        gitem.UserCards ??= [];
-                        gitem.UserCards.Add(newPhone);
+                        var groupVM = this.groupItemMap[x.groupId];
+                        groupVM.UserCards ??= [];
+                        groupVM.UserCards.Add(newPhone);
                     }
-                    if (this.phoneItemMap?.TryGetValue(x.id, out var vmvm) == true)
+                    if (this.phoneItemMap?.TryGetValue(x.id, out var monitorVM) == true)
                     {
-                        vmvm.PhoneVM.Phone = x;
-                        await vmvm.Refresh(false);
+                        monitorVM.PhoneVM.Phone = x;
+                        await monitorVM.Refresh(false);
                     }
                     else if (isAdd)
                     {

@@ -3,7 +3,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 namespace ZalveLix.ViewModels.CloudPhone;
 
 /// <summary>
-/// Sets a phone's device parameters; a brand tile sets m.brand with executeType 4 and calls Ok.
+/// Sets a phone's device parameters; a brand tile sets Parameter.brand with executeType 4 and calls Ok.
 /// </summary>
 public partial class PhoneParameterViewModel : ViewModelBase
 {
@@ -11,7 +11,7 @@ public partial class PhoneParameterViewModel : ViewModelBase
     [ObservableProperty] List<string> brands = new();
 
     public long userCardId { get; set; }
-    public PhoneParameterModel m { get; } = new();
+    public PhoneParameterModel Parameter { get; } = new();
 
     public async void Load()
     {
@@ -23,8 +23,8 @@ public partial class PhoneParameterViewModel : ViewModelBase
 
     public async void Ok()
     {
-        m.userCardId = userCardId;
-        var result = await VLogic.SetPhoneParameter(m);
+        Parameter.userCardId = userCardId;
+        var result = await VLogic.SetPhoneParameter(Parameter);
         if (result?.IsSuccess != true)
         {
             VToastBox.ShowError(result?.msg ?? "设置失败");

@@ -191,7 +191,7 @@ namespace ZalveLix.ViewModels.Main
         /// <summary>
         /// 投屏窗口大小选择绑定。
         /// </summary>
-        public void OnWindowSizeChanged2()
+        public void ClampWindowSize()
         {
             // This clamps a typed size into 120 to 999; for example, "50" becomes "120" and "1500"
             // becomes "999". Unparsable text is left as it is.

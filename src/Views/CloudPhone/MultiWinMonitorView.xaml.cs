@@ -14,7 +14,7 @@ namespace ZalveLix.Views.CloudPhone
     {
         // 缓存事件处理器
         private MouseButtonEventHandler leftDownHandler;
-        private MouseButtonEventHandler lefUpHandler;
+        private MouseButtonEventHandler leftUpHandler;
         private MouseEventHandler moveHandler;
         private MouseEventHandler leaveHandler;
         ScrollViewer _ScrollViewer;
@@ -36,7 +36,7 @@ namespace ZalveLix.Views.CloudPhone
             PreviewMouseDown += (_, _) => { if (!IsKeyboardFocusWithin) Focus(); };
             // 初始化事件处理器
             leftDownHandler = new MouseButtonEventHandler(MainGrid_MouseLeftButtonDown);
-            lefUpHandler = new MouseButtonEventHandler(MainGrid_MouseLeftButtonUp);
+            leftUpHandler = new MouseButtonEventHandler(MainGrid_MouseLeftButtonUp);
             moveHandler = new MouseEventHandler(MainGrid_MouseMove);
             leaveHandler = new MouseEventHandler(MainGrid_MouseLeave);
         }
@@ -76,7 +76,7 @@ namespace ZalveLix.Views.CloudPhone
             // child controls have already marked as handled; without it a drag that crosses an
             // item would stop updating the selection.
             MainGrid.AddHandler(MouseLeftButtonDownEvent, leftDownHandler, true);
-            MainGrid.AddHandler(MouseLeftButtonUpEvent, lefUpHandler, true);
+            MainGrid.AddHandler(MouseLeftButtonUpEvent, leftUpHandler, true);
             MainGrid.AddHandler(MouseMoveEvent, moveHandler, true);
             MainGrid.AddHandler(MouseLeaveEvent, leaveHandler, true);
             
@@ -102,7 +102,7 @@ namespace ZalveLix.Views.CloudPhone
         {
             // 移除事件处理器
             MainGrid.RemoveHandler(UIElement.MouseLeftButtonDownEvent, leftDownHandler);
-            MainGrid.RemoveHandler(UIElement.MouseLeftButtonUpEvent, lefUpHandler);
+            MainGrid.RemoveHandler(UIElement.MouseLeftButtonUpEvent, leftUpHandler);
             MainGrid.RemoveHandler(UIElement.MouseMoveEvent, moveHandler);
             MainGrid.RemoveHandler(UIElement.MouseLeaveEvent, leaveHandler);
 

@@ -34,10 +34,10 @@ namespace ZalveLix.Views.CloudPhone
            var data= (sender as Grid)?.DataContext as string;
             if (data == null) return;
             ViewModel.Brand = data;
-            ViewModel.m.brand = data;
+            ViewModel.Parameter.brand = data;
             // The brand is written to both the bound property and the request model, with execute
             // type 4, before Ok submits it.
-            ViewModel.m.executeType = 4;
+            ViewModel.Parameter.executeType = 4;
             ViewModel.Ok();
         }
     }
