@@ -73,8 +73,7 @@ public class KeyMapping
                 continue;
             }
 
-            var serviceKey = new KeyTouch(model, key, _injectMultiTouchEvent);
-            _keyServices.Add(serviceKey);
+            _keyServices.Add(new KeyTouch(model, key, _injectMultiTouchEvent));
         }
 
         Serilog.Log.Information("KeyMappingService loaded: Joystick={HasJoystick}, Keys={KeyCount}",

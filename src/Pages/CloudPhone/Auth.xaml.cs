@@ -131,10 +131,9 @@ namespace ZalveLix.Pages.CloudPhone
 
             void calculateText(CloudPhoneModel phone)
             {
-                string Text = $"{GetRestDay()}";
                 comboBox.Inlines.Clear();
                 comboBox.Inlines.Add(new Run(phone.diskName) { Foreground = "#333333".Brush() });
-                comboBox.Inlines.Add(new Run(Text) { Foreground = "#3666F2".Brush(), FontSize = 12 });
+                comboBox.Inlines.Add(new Run(GetRestDay()) { Foreground = "#3666F2".Brush(), FontSize = 12 });
             }
         }
 

@@ -92,29 +92,24 @@ namespace ZalveLix.Pages.CloudPhone
                 lbPhoneName.Content = model.phoneName;
 
                 // validTime is in minutes; null is treated as 0, which shows expired.
-                var mm = model.validTime;
-                var qq = mm ?? 0;
-                if (qq <= 0)
+                var minutes = model.validTime ?? 0;
+                if (minutes <= 0)
                 {
-                    string aa = "已过期";
-                    lbAuthDays.Content = aa;
+                    lbAuthDays.Content = "已过期";
                 }
-                else if (qq >= 60 && qq <= 1440) //按小时
+                else if (minutes >= 60 && minutes <= 1440) //按小时
                 {
-                    string aa2 = (qq / 60).ToString() + "小时" + (qq % 60).ToString() + "分钟";
-                    lbAuthDays.Content = aa2;
+                    lbAuthDays.Content = (minutes / 60).ToString() + "小时" + (minutes % 60).ToString() + "分钟";
                 }
-                else if (qq < 60)//按分钟
+                else if (minutes < 60)//按分钟
                 {
-                    string aa = qq.ToString() + "分";
-                    lbAuthDays.Content = aa;
+                    lbAuthDays.Content = minutes.ToString() + "分";
                 }
                 else
                 {
                     // Above one day, partial days round up: 1441 to 2880 show 2天, 2881 shows 3天.
-                    int dd = qq % 1440 == 0 ? qq / 1440 : qq / 1440 + 1;
-                    string aa = dd.ToString() + "天";
-                    lbAuthDays.Content = aa;
+                    int days = minutes % 1440 == 0 ? minutes / 1440 : minutes / 1440 + 1;
+                    lbAuthDays.Content = days.ToString() + "天";
 
                 }
 

@@ -60,8 +60,7 @@ namespace ZalveLix.ViewModels.CloudPhone
             // becomes "07" and then "7", while a lone "0" is kept.
             if (value.Length > 1 && value.StartsWith('0'))
             {
-                var str = value;
-                Count = str.Substring(1, str.Length - 1);
+                Count = value.Substring(1);
             }
         }
 

@@ -91,9 +91,9 @@ namespace ZalveLix.ViewModels.CloudPhone
 					IsCreateTimeDesc = true;
 					break;
 			}
-			(double gapWidth, double gapHeight, int maxColumn, double itemWidth, double itemHeight, double gapMargin) = GetItemViewSize(ItemViewSizeMode);
-			VirItemWidth = gapWidth;
-			VirItemHeight = gapHeight;
+			var (width, height, _, _, _, _) = GetItemViewSize(ItemViewSizeMode);
+			VirItemWidth = width;
+			VirItemHeight = height;
 			// This call is not awaited, so stopping a leftover group-control session runs
 			// alongside the list loading below.
 			MultiControlStop();

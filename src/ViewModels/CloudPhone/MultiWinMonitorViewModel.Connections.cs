@@ -241,13 +241,12 @@ namespace ZalveLix.ViewModels.CloudPhone
         {
             // Landscape swaps width and height, e.g. medium is 166×295 upright and 295×166
             // landscape. Any other mode string gets the large sizes.
-            var (w, h, t, nw, iw, fs) = viewMode switch
+            return viewMode switch
             {
                 "小视图" => screenDirection == VScreenDirection.Vertical ? (124, 220, 12, 30, 20, 80) : (220, 124, 12, 30, 20, 160),
                 "中视图" => screenDirection == VScreenDirection.Vertical ? (166, 295, 12, 35, 25, 160) : (295, 166, 12, 35, 25, 160),
                 _ => screenDirection == VScreenDirection.Vertical ? (200, 356, 12, 40, 30, 160) : (356, 200, 12, 40, 30, 160),
             };
-            return (w, h, t, nw, iw, fs);
         }
     }
 }

@@ -612,7 +612,7 @@ namespace ZalveLix.ViewModels.CloudPhone
 
 			if (mode == "1")
 			{
-				var idList = PhoneSelectedList.Values.Where(x => x.PhoneVM.Phone.authPhone == "0").Select(x => x.PhoneVM.Phone.id).ToList() ?? new List<long>();
+				var idList = PhoneSelectedList.Values.Where(x => x.PhoneVM.Phone.authPhone == "0").Select(x => x.PhoneVM.Phone.id).ToList();
 				if (VDialogPageView.ShowDialog(new UpdateDiskNameBatchView(new UpdateDiskNameBatchViewModel
 				{
 					IdList = idList
