@@ -10,6 +10,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using ZalveLix.Business;
 using ZalveLix.Foundation;
+using ZalveLix.Foundation.Constants;
 using ZalveLix.Foundation.Controls;
 using ZalveLix.Foundation.Enums;
 using ZalveLix.Models;
@@ -141,10 +142,10 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
             }else
             {
                 // Already idle, so the refresh is skipped.
-                if(item.PhoneVM.Phone.businessStatus == 0 && !item.PhoneVM.IsWaiting) return;
+                if(item.PhoneVM.Phone.businessStatus == VConstants.PHONE_STATUS_NORMAL && !item.PhoneVM.IsWaiting) return;
                 // The 9 check below uses the businessStatus argument, not the field cleared here,
                 // which means the log records 0.
-                item.PhoneVM.Phone.businessStatus = 0;
+                item.PhoneVM.Phone.businessStatus = VConstants.PHONE_STATUS_NORMAL;
                 item.PhoneVM.IsWaiting = false;
                 Serilog.Log.Information("PhoneBusinessStatus {0} {1} {2} {3} {4}", item.PhoneVM.Phone.diskName , item.PhoneVM.Phone.userCardId, item.PhoneVM.Phone.businessStatus, item.MountState, item.ImageUrl);
 
@@ -281,12 +282,12 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 // After 60 s, a phone that is still waiting is forced out of the overlay (non-PaaS
                 // only) and refreshed, unless a status push has already cleared it.
                 await Task.Delay(60000);
-                if (x.PhoneVM.Phone.businessStatus == 0 && !x.PhoneVM.IsWaiting)
+                if (x.PhoneVM.Phone.businessStatus == VConstants.PHONE_STATUS_NORMAL && !x.PhoneVM.IsWaiting)
                     return;
 
                 if (!x.PhoneVM.Phone.IsPaaS)
                 {
-                    x.PhoneVM.Phone.businessStatus = 0;
+                    x.PhoneVM.Phone.businessStatus = VConstants.PHONE_STATUS_NORMAL;
                     x.PhoneVM.IsWaiting = false;
                 }
 
@@ -325,10 +326,10 @@ public partial class MultiWinMonitorViewModel : ViewModelBase
                 x.PhoneVM.Phone.businessStatus = 8;
                 x.PhoneVM.WaitText = "设备重启中\n预计需要1-3分钟";
                 await Task.Delay(60000);
-                if (x.PhoneVM.Phone.businessStatus == 0 && !x.PhoneVM.IsWaiting)
+                if (x.PhoneVM.Phone.businessStatus == VConstants.PHONE_STATUS_NORMAL && !x.PhoneVM.IsWaiting)
                     return;
             
-                x.PhoneVM.Phone.businessStatus = 0;
+                x.PhoneVM.Phone.businessStatus = VConstants.PHONE_STATUS_NORMAL;
                 x.PhoneVM.IsWaiting = false;
                 await x.Refresh(false);
             });

@@ -238,9 +238,9 @@ namespace ZalveLix.ViewModels.CloudPhone
 					await Task.Delay(60 * 1000);
 					// Skips the forced reset when a status update during the 60 seconds already
 					// cleared the wait, so a fresher state is not overwritten.
-					if (mVM.PhoneVM.Phone.businessStatus == 0 && mVM.PhoneVM.IsWaiting == false) return;
+					if (mVM.PhoneVM.Phone.businessStatus == VConstants.PHONE_STATUS_NORMAL && mVM.PhoneVM.IsWaiting == false) return;
 
-					mVM.PhoneVM.Phone.businessStatus = 0;
+					mVM.PhoneVM.Phone.businessStatus = VConstants.PHONE_STATUS_NORMAL;
 					mVM.PhoneVM.IsWaiting = false;
 					await mVM.Refresh();
 				}
@@ -412,13 +412,13 @@ namespace ZalveLix.ViewModels.CloudPhone
 
 					await Task.Delay(60 * 1000);
 					// If a status update already ended the wait, the forced reset is skipped.
-					if (mVM.PhoneVM.Phone.businessStatus == 0 && mVM.PhoneVM.IsWaiting == false) return;
+					if (mVM.PhoneVM.Phone.businessStatus == VConstants.PHONE_STATUS_NORMAL && mVM.PhoneVM.IsWaiting == false) return;
 
 					// PaaS devices keep their waiting state and status here; only the Refresh
 					// below updates them.
 					if (!mVM.PhoneVM.Phone.IsPaaS)
 					{
-						mVM.PhoneVM.Phone.businessStatus = 0;
+						mVM.PhoneVM.Phone.businessStatus = VConstants.PHONE_STATUS_NORMAL;
 						mVM.PhoneVM.IsWaiting = false;
 					}
 					await mVM.Refresh();
