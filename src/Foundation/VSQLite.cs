@@ -68,8 +68,6 @@ namespace ZalveLix.Foundation
             ExecuteNonQuery($"replace into {typeof(T).Name}(Id, json) values($id, $json)", ("$id", id), ("$json", model.Json()));
         }
 
-        public static void InsertNew<T>(T model) => Insert(model);
-
         public static Task InsertAsync<T>(T model) => Task.Run(() => Insert(model));
 
         /// <summary>

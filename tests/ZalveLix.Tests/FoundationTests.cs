@@ -40,9 +40,9 @@ public class FoundationTests
             Assert.Null(VSQLite.Select<UserOptions, long>(0));
 
             var options = new UserOptions { PhoneListOrder = 3, IsShortcutKey = true, ShortcutKey = "B" };
-            VSQLite.InsertNew(options);
+            VSQLite.Insert(options);
             options.ShortcutKey = "C";
-            VSQLite.InsertNew(options);
+            VSQLite.Insert(options);
             var back = VSQLite.Select<UserOptions, long>(0);
             Assert.Equal((3, true, "C"), (back.PhoneListOrder, back.IsShortcutKey, back.ShortcutKey));
             Assert.Equal(1, VSQLite.ExecuteScalar<int>("select count(*) from UserOptions"));

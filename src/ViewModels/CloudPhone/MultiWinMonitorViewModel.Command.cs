@@ -639,7 +639,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         {
 			IsNoTipsPopup = false;
 			V.UserOptions.MultiWinSelectModeNoTips = true;
-			VSQLite.InsertNew(V.UserOptions);
+			VSQLite.Insert(V.UserOptions);
 		}
 
 		public void SelectionBoxMouseDown(MouseButtonEventArgs e,Canvas selectionCanvas)

@@ -309,7 +309,7 @@ namespace ZalveLix.ViewModels.Main
                 // is on. When it is off, a change in the combo box is not persisted.
                 this.ShortcutKey = V.UserOptions.ShortcutKey = this.SelectedItem.Value ?? "A";
                 V.UserOptions.IsShortcutKey = true;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
                 // The stored letter is parsed as a WPF Key name. This works for the single letters
                 // offered by the list; any other string would make Enum.Parse throw.
                 Key key = (Key)Enum.Parse(typeof(Key), V.UserOptions.ShortcutKey);
@@ -324,7 +324,7 @@ namespace ZalveLix.ViewModels.Main
         {
             this.IsExitDirectlyOpen = true;
             V.UserOptions.WhetherToExitDirectly = true;
-            VSQLite.InsertNew(V.UserOptions);
+            VSQLite.Insert(V.UserOptions);
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace ZalveLix.ViewModels.Main
         {
             this.IsExitDirectlyClose = true;
             V.UserOptions.WhetherToExitDirectly = false;
-            VSQLite.InsertNew(V.UserOptions);
+            VSQLite.Insert(V.UserOptions);
         }
 
         /// <summary>
@@ -347,7 +347,7 @@ namespace ZalveLix.ViewModels.Main
             // already be set by Loaded, or this line throws.
             this.ShortcutKey = V.UserOptions.ShortcutKey = this.SelectedItem.Value ?? "A";
             V.UserOptions.IsShortcutKey = true;
-            VSQLite.InsertNew(V.UserOptions);
+            VSQLite.Insert(V.UserOptions);
             Key key = (Key)Enum.Parse(typeof(Key), V.UserOptions.ShortcutKey);
             VWindowsApi.RegisterHotKey(HOT_KEY_MODIFIERS.MOD_CONTROL, key);
         }
@@ -359,7 +359,7 @@ namespace ZalveLix.ViewModels.Main
         {
             this.IsShortcutKeyClose = true;
             V.UserOptions.IsShortcutKey = false;
-            VSQLite.InsertNew(V.UserOptions);
+            VSQLite.Insert(V.UserOptions);
             // Turning the switch off saves the flag and then removes the registered hotkey, so
             // Ctrl plus the letter stops working at once.
             VWindowsApi.UnregisterHotKey();
@@ -383,7 +383,7 @@ namespace ZalveLix.ViewModels.Main
                 V.UserOptions.Is320Window = this.Is320Window;
                 V.UserOptions.IsCustomWindow = false;
                 V.UserOptions.WindowSize = this.WindowSize;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
             }
         }
 
@@ -401,7 +401,7 @@ namespace ZalveLix.ViewModels.Main
                 V.UserOptions.Is320Window = !this.Is480Window;
                 V.UserOptions.IsCustomWindow = false;
                 V.UserOptions.WindowSize = this.WindowSize;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
             }
         }
 
@@ -432,7 +432,7 @@ namespace ZalveLix.ViewModels.Main
             V.UserOptions.Is320Window = false;
             V.UserOptions.IsCustomWindow = this.IsCustomWindow;
             V.UserOptions.WindowSize = this.WindowSize;
-            VSQLite.InsertNew(V.UserOptions);
+            VSQLite.Insert(V.UserOptions);
         }
 
         /// <summary>
@@ -449,7 +449,7 @@ namespace ZalveLix.ViewModels.Main
                 V.UserOptions.IsCenterWindow = this.IsCenterWindow;
                 V.UserOptions.IsOverlayWindow = !this.IsCenterWindow;
                 V.UserOptions.IsPosWindow = !this.IsCenterWindow;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
             }
         }
 
@@ -465,7 +465,7 @@ namespace ZalveLix.ViewModels.Main
                 V.UserOptions.IsCenterWindow = !this.IsOverlayWindow;
                 V.UserOptions.IsOverlayWindow = this.IsOverlayWindow;
                 V.UserOptions.IsPosWindow = !this.IsOverlayWindow;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
             }
         }
 
@@ -481,7 +481,7 @@ namespace ZalveLix.ViewModels.Main
                 V.UserOptions.IsCenterWindow = !this.IsPosWindow;
                 V.UserOptions.IsOverlayWindow = !this.IsPosWindow;
                 V.UserOptions.IsPosWindow = this.IsPosWindow;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
             }
         }
 
@@ -498,7 +498,7 @@ namespace ZalveLix.ViewModels.Main
                 // opposites.
                 V.UserOptions.IsListMoreAll = this.IsListMoreAll;
                 V.UserOptions.IsListMoreGroup = !this.IsListMoreAll;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
             }
         }
 
@@ -513,7 +513,7 @@ namespace ZalveLix.ViewModels.Main
             {
                 V.UserOptions.IsListMoreAll = !this.IsListMoreGroup;
                 V.UserOptions.IsListMoreGroup = this.IsListMoreGroup;
-                VSQLite.InsertNew(V.UserOptions);
+                VSQLite.Insert(V.UserOptions);
             }
         }
 
