@@ -112,9 +112,8 @@ public class KeyMapping
                 _joystickService.KeyConfig.RightKey);
         }
 
-        // Unlike LoadFromModels, this does not catch the ArgumentException KeyTouch throws for a
-        // null CenterPosition, so one bad model aborts the load after the old mappings are
-        // cleared.
+        // As in LoadFromModels, the ArgumentException KeyTouch throws for a null CenterPosition is
+        // not caught, so one bad model aborts the load after the old mappings are cleared.
         _keyServices.AddRange(
             from model in models.Where(m => m.Type == 1).ToList()
             select

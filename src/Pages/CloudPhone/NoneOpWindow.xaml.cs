@@ -10,7 +10,7 @@ public partial class NoneOpWindow : Window
 {
     private readonly DispatcherTimer timer;
     /// <summary>
-    /// True after Cancel or when the countdown ends; false only after OK.
+    /// True after Cancel or when the countdown ends; false after OK or any other close.
     /// </summary>
     public bool isExit { get; private set; }
     /// <summary>

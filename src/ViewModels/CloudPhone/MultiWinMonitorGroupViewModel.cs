@@ -14,7 +14,7 @@ namespace ZalveLix.ViewModels.CloudPhone
         public static MultiWinMonitorGroupViewModel Self { get; private set; }
 
         /// <summary>
-        /// 每个group内的操作内容
+        /// 分组名称
         /// </summary>
         [ObservableProperty] string groupName;
         /// <summary>
